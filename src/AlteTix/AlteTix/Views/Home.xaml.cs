@@ -1,0 +1,19 @@
+using CarouselView.FormsPlugin.Abstractions;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace AlteTix.Views
+{
+    public partial class Home : ContentPage
+    {
+		private static DataTemplate CreateCarouselTemplate()
+		{
+			return new DataTemplate(() =>
+			{
+				var image = new Image { Aspect = Aspect.Fill };
+				image.SetBinding(Image.SourceProperty, "ImageUrl");
+				return image;
+			});
+		}
+    }
+}

@@ -1,0 +1,94 @@
+using AlteTix.ViewModels;
+using AlteTix.Models;
+using AlteTix.Services;
+using System;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Plugin.Permissions;
+using Plugin.Permissions.Abstractions;
+using Plugin.ShareFile;
+using System.Net;
+using Xamarin.Forms.Xaml;
+using System.IO;
+
+
+namespace AlteTix.Views
+{
+	[XamlCompilation(XamlCompilationOptions.Compile)]
+	public partial class ReportView : ContentPage
+    {
+       Stream documenStream;
+        string documentsPath;
+        string localPath;
+        public ReportView (long intPatientOrderDetailCode, int? intReportTypeCode)
+		{
+			InitializeComponent ();
+            Helpers.Setings.intPatientOrderDetailCode = intPatientOrderDetailCode.ToString();
+            Helpers.Setings.intReportTypeCode = intReportTypeCode.ToString();
+
+        }
+        public Stream DownloadPdfStream(string URL, string documentName)
+        {
+            WebClient webClient = new WebClient();
+            Uri url = new Uri(URL);
+            return webClient.OpenRead(url);
+        }
+  
+        protected async override void OnAppearing()
+        {
+            base.OnAppearing();
+            try
+            {
+
+                activity.IsRunning = true;
+                activity.IsVisible = true;
+                documenStream = DependencyService.Get<IDownloader>().DownloadPdfStream("http://203.0.113.10:2024/api/Report/" + Helpers.Setings.intPatientOrderDetailCode + "/" + Helpers.Setings.intReportTypeCode, "Report");
+                web.Toolbar.Enabled = true;
+                web.LoadDocument(documenStream);
+                activity.IsRunning = false;
+                activity.IsVisible = false;
+            }
+            catch (Exception ex)
+            {
+                string Message = ex.Message;
+            }
+        }
+        async void Handle_Tapped(object sender,EventArgs e)
+        {
+            
+            try
+            {
+                activity.IsRunning = true;
+                activity.IsVisible = true;
+                var status = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Storage);
+                if (status != PermissionStatus.Granted)
+                {
+                    var results = await CrossPermissions.Current.RequestPermissionsAsync(Permission.Storage);
+                    status = results[Permission.Storage];
+                }
+
+                if (status == PermissionStatus.Granted)
+                {
+                    await CrossShareFile.Current.ShareRemoteFile("http://203.0.113.10:2024/api/Report/" + Helpers.Setings.intPatientOrderDetailCode + "/" + Helpers.Setings.intReportTypeCode, "Report.pdf", "");
+                }
+                else if (status != PermissionStatus.Unknown)
+                {
+                    await DisplayAlert("Denied", "Can not continue, try again please.", "Ok");
+
+                }
+            }
+            catch (Exception ex)
+            {
+                string Message = ex.Message;
+            }
+            finally
+            {
+                activity.IsRunning = false;
+                activity.IsVisible = false;
+            }
+
+        }
+
+
+    }
+}
