@@ -66,7 +66,7 @@ namespace AlteTix.Views
                         activity.IsRunning = true;
                         activity.IsVisible = true;
                         HttpClient client = new HttpClient();
-                         consultantSlots = JsonConvert.DeserializeObject<List<procPatientAppointmentAPI_Result>>(await client.GetStringAsync(string.Concat("http://203.0.113.10:2024/api/GetAppointmentSlots/", datetime, "/", consultantcode, "/", userid)));
+                         consultantSlots = JsonConvert.DeserializeObject<List<procPatientAppointmentAPI_Result>>(await client.GetStringAsync(string.Concat(Setings.ApiUrl + "/api/GetAppointmentSlots/", datetime, "/", consultantcode, "/", userid)));
                         ObservableCollection<procPatientAppointmentAPI_Result> trends = new ObservableCollection<procPatientAppointmentAPI_Result>(consultantSlots);
                         if (trends.Count == 0)
                         {
@@ -226,7 +226,7 @@ namespace AlteTix.Views
                                 HttpClient client = new HttpClient();
                                 var content = new StringContent(JsonConvert.SerializeObject(addnewTask));
                                 content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-                                var response = await client.PutAsync("http://203.0.113.10:2024/api/UpdatePatientAppointment", content);
+                                var response = await client.PutAsync(Setings.ApiUrl + "/api/UpdatePatientAppointment", content);
                                 if (response.IsSuccessStatusCode == true)
                                 {
                                     await DisplayAlert("Cancelled", "Your appointment has been cancelled", "Ok");
@@ -314,7 +314,7 @@ namespace AlteTix.Views
                         activity.IsRunning = true;
                         activity.IsVisible = true;
                         HttpClient client = new HttpClient();
-                        var stringTask = await client.GetStringAsync(string.Concat("http://203.0.113.10:2024/api/GetAppointmentSlots/", appointmentDate.SelectedDate.ToString("yyyy-MM-dd"),"/", Setings.consultantcode, "/", Setings.userid));
+                        var stringTask = await client.GetStringAsync(string.Concat(Setings.ApiUrl + "/api/GetAppointmentSlots/", appointmentDate.SelectedDate.ToString("yyyy-MM-dd"),"/", Setings.consultantcode, "/", Setings.userid));
                         consultantSlots = JsonConvert.DeserializeObject<List<procPatientAppointmentAPI_Result>>(stringTask);
                         ObservableCollection<procPatientAppointmentAPI_Result> trends = new ObservableCollection<procPatientAppointmentAPI_Result>(consultantSlots);
                         if (trends.Count == 0)
@@ -516,7 +516,7 @@ namespace AlteTix.Views
                                 HttpClient client = new HttpClient();
                                 var content = new StringContent(JsonConvert.SerializeObject(addnewTask));
                                 content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-                                var response = await client.PutAsync("http://203.0.113.10:2024/api/UpdatePatientAppointment", content);
+                                var response = await client.PutAsync(Setings.ApiUrl + "/api/UpdatePatientAppointment", content);
                                 if (response.IsSuccessStatusCode == true)
                                 {
                                     await DisplayAlert("Cancelled", "Your appointment has been cancelled", "Ok");

@@ -47,7 +47,7 @@ namespace AlteTix.Views
 					HttpClient client = new HttpClient();
 					HttpContent cont = new StringContent(JsonConvert.SerializeObject(vv), System.Text.Encoding.UTF8, "application/json");
 					cont.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-               		var r = await client.PutAsync("http://203.0.113.10:2024/api/UpdatePatientAppointment", cont);
+               		var r = await client.PutAsync(Setings.ApiUrl + "/api/UpdatePatientAppointment", cont);
 					if(r.IsSuccessStatusCode){
 					await DisplayAlert("Confirmed", "Your appointment has been confirmed", "Ok");
 					await Navigation.PushAsync(new Home());

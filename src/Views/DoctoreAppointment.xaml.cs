@@ -2,7 +2,6 @@ using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
 using Newtonsoft.Json;
 using AlteTix.Model;
-using AlteTix.ViewModels;
 using Rg.Plugins.Popup.Extensions;
 using System;
 using System.Collections.Generic;
@@ -65,7 +64,7 @@ namespace AlteTix.Views
 						activity.IsVisible = true;
 						activity.IsRunning = true;
 						HttpClient httpClient = new HttpClient();
-						var responsePreference = await httpClient.GetStringAsync("http://203.0.113.10:2024/api/GetConsultants");
+						var responsePreference = await httpClient.GetStringAsync(Helpers.Setings.ApiUrl + "/api/GetConsultants");
 						consultantList = JsonConvert.DeserializeObject<List<procConsultantListForMobileAPI_Result>>(responsePreference);
 						var someList = new System.Collections.ObjectModel.ObservableCollection<procConsultantListForMobileAPI_Result>(consultantList);
 						MyListView.ItemsSource = someList.OrderBy(x => x.strFullName).ToList();

@@ -96,7 +96,7 @@ namespace AlteTix.Views
                     try
                     {
                         HttpClient client = new HttpClient();
-                        var jsonModel = await client.GetStringAsync("http://203.0.113.10:2024/api/GetCities");
+                        var jsonModel = await client.GetStringAsync(Setings.ApiUrl + "/api/GetCities");
                         cities = Newtonsoft.Json.JsonConvert.DeserializeObject<List<tblCity>>(jsonModel);
                         ObservableCollection<tblCity> details1 = new ObservableCollection<tblCity>(cities);
                         city.ItemsSource = details1.OrderBy(x => x.strName).ToList();
@@ -133,7 +133,7 @@ namespace AlteTix.Views
                     HttpContent content = new FormUrlEncodedContent(postData);
                     HttpResponseMessage httpResponse;
                     string respStr;
-                    HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, "http://203.0.113.10:2024/api/MobileValidation");
+                    HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, Setings.ApiUrl + "/api/MobileValidation");
                     request.Content = content;
                     HttpClient client = new HttpClient();
                     httpResponse = await client.SendAsync(request);
@@ -349,7 +349,7 @@ namespace AlteTix.Views
                         HttpContent content = new FormUrlEncodedContent(postData);
                         HttpResponseMessage httpResponse;
                         string respStr;
-                        HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, "http://203.0.113.10:2024/api/InsertPatient");
+                        HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, Setings.ApiUrl + "/api/InsertPatient");
                         request.Content = content;
                         HttpClient client = new HttpClient();
                         httpResponse = await client.SendAsync(request);
@@ -366,7 +366,7 @@ namespace AlteTix.Views
                             HttpContent content1 = new FormUrlEncodedContent(postload);
                             HttpResponseMessage httpResponse1;
                             string respStr1;
-                            HttpRequestMessage request1 = new HttpRequestMessage(HttpMethod.Post, "http://203.0.113.10:2024/Token");
+                            HttpRequestMessage request1 = new HttpRequestMessage(HttpMethod.Post, Setings.ApiUrl + "/Token");
                             request1.Content = content1;
                             HttpClient client1 = new HttpClient();
                             httpResponse1 = await client1.SendAsync(request1);
@@ -454,7 +454,7 @@ namespace AlteTix.Views
                     HttpContent content = new FormUrlEncodedContent(postData);
                     HttpResponseMessage httpResponse;
                     string respStr;
-                    HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, "http://203.0.113.10:2024/api/GetVerficationCode");
+                    HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, Setings.ApiUrl + "/api/GetVerficationCode");
                     request.Content = content;
                     HttpClient client = new HttpClient();
                     httpResponse = await client.SendAsync(request);
@@ -464,7 +464,7 @@ namespace AlteTix.Views
                     mm.email = email.Text;
                     HttpContent httpContent = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(mm));
                     httpContent.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
-                    var response = await client1.PostAsync("http://203.0.113.10:2024/api/SendVerificationCode", httpContent);
+                    var response = await client1.PostAsync(Setings.ApiUrl + "/api/SendVerificationCode", httpContent);
                     await DisplayAlert("Verification Code", "A verification code has been sent on your Email and Mobile No", "Ok");
 
                     if (respStr.ToString() == "{\"Message\":\"unsuccessful\",\"username\":null,\"password\":null}")
@@ -498,7 +498,7 @@ namespace AlteTix.Views
         }
         public bool CheckInternetConnection()
         {
-            string CheckUrl = " http://203.0.113.10:2024/api/values";
+            string CheckUrl = " " + Setings.ApiUrl + "/api/values";
             try
             {
                 HttpWebRequest iNetRequest = (HttpWebRequest)WebRequest.Create(CheckUrl);
@@ -525,7 +525,7 @@ namespace AlteTix.Views
                 HttpContent content = new FormUrlEncodedContent(postData);
                 HttpResponseMessage httpResponse;
                 string respStr;
-                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, "http://203.0.113.10:2024/Token");
+                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, Setings.ApiUrl + "/Token");
                 request.Content = content;
 
                 HttpClient client = new HttpClient();
@@ -652,7 +652,7 @@ namespace AlteTix.Views
                     try
                     {
                         HttpClient client = new HttpClient();
-                        var jsonModel = await client.GetStringAsync("http://203.0.113.10:2024/api/GetCityCode/" + myThinging.strName);
+                        var jsonModel = await client.GetStringAsync(Setings.ApiUrl + "/api/GetCityCode/" + myThinging.strName);
                         var details = Newtonsoft.Json.JsonConvert.DeserializeObject<tblCity>(jsonModel);
                         Setings.citycode = details.intCityCode;
                         Setings.provincecode = details.intProvinceCode;
@@ -765,7 +765,7 @@ namespace AlteTix.Views
                         HttpContent content = new FormUrlEncodedContent(postData);
                         HttpResponseMessage httpResponse;
                         string respStr;
-                        HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, "http://203.0.113.10:2024/api/MobileValidation");
+                        HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, Setings.ApiUrl + "/api/MobileValidation");
                         request.Content = content;
 
                         HttpClient client = new HttpClient();

@@ -65,7 +65,7 @@ namespace AlteTix.Views
                         activity.IsRunning = true;
                         activity.IsVisible = true;
                         var httpClient = new HttpClient();
-                        var json = await httpClient.GetStringAsync("http://203.0.113.10:2024/api/GetReports/" + Setings.userid);
+                        var json = await httpClient.GetStringAsync(Setings.ApiUrl + "/api/GetReports/" + Setings.userid);
                         reports = JsonConvert.DeserializeObject<List<procPatientOrderForMobileAPI_Result>>(json);
                         ObservableCollection<procPatientOrderForMobileAPI_Result> reports1 = new ObservableCollection<procPatientOrderForMobileAPI_Result>(reports);
                         reports.Clear();

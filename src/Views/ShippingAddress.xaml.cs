@@ -5,7 +5,6 @@ using Rg.Plugins.Popup.Extensions;
 
 using AlteTix.Helpers;
 using AlteTix.Model;
-using AlteTix.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -76,7 +75,7 @@ namespace AlteTix.Views
                     activity.IsRunning = true;
                     activity.IsVisible = true;
                     var httpClient = new HttpClient();
-                    var Content = await httpClient.GetStringAsync("http://203.0.113.10:51583/api/tblShippingAddresses/" + Setings.userid);
+                    var Content = await httpClient.GetStringAsync(Setings.ApiUrl + "/api/tblShippingAddresses/" + Setings.userid);
                     var post = new ObservableCollection<tblShippingAddress>(JsonConvert.DeserializeObject<List<tblShippingAddress>>(Content));
                     lst.ItemsSource = post;
                     if (post.Count == 0)
@@ -252,7 +251,7 @@ namespace AlteTix.Views
                     var httpClient = new HttpClient();
                     HttpContent data = new StringContent(JsonConvert.SerializeObject(adress));
                     data.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-                    var response1 = await httpClient.PostAsync("http://203.0.113.10:51583/api/tblShippingAddresses", data);
+                    var response1 = await httpClient.PostAsync(Setings.ApiUrl + "/api/tblShippingAddresses", data);
                     Console.WriteLine(response1.IsSuccessStatusCode);
                     if (response1.IsSuccessStatusCode)
                     {

@@ -97,7 +97,7 @@ namespace AlteTix.Views
                         activity.IsRunning = true;
                         HttpClient client = new HttpClient();
 
-                        var uri = new Uri("http://203.0.113.10:2024/api/GetAppointments/" + userid);
+                        var uri = new Uri(Setings.ApiUrl + "/api/GetAppointments/" + userid);
 
                         var response = await client.GetStringAsync(uri);
                         userAppointments = Newtonsoft.Json.JsonConvert.DeserializeObject<List<procGetPatientAppointmentsAPI_Result>>(response);

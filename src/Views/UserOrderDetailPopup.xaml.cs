@@ -33,7 +33,7 @@ namespace AlteTix.Views
                 try
                 {
                     HttpClient client1 = new HttpClient();
-                    string content = await client1.GetStringAsync(string.Format("http://203.0.113.10:2024/api/GetOrderDetail/" + id));
+                    string content = await client1.GetStringAsync(string.Format(Helpers.Setings.ApiUrl + "/api/GetOrderDetail/" + id));
                     consultantSlots = Newtonsoft.Json.JsonConvert.DeserializeObject<List<tblOrderDetail>>(content);
                     ObservableCollection<tblOrderDetail> items = new ObservableCollection<tblOrderDetail>(consultantSlots);
                     mylistview.ItemsSource = items;
@@ -73,7 +73,7 @@ namespace AlteTix.Views
             await Navigation.PopPopupAsync();
             Xamarin.Forms.MessagingCenter.Send<App>((App)Xamarin.Forms.Application.Current, "OnCategoryCreated");
         }
-        private async void Handle_Clicked(object sender, ItemTappedEventArgs e)
+        private async void Handle_Clicked(object sender, EventArgs e)
         {
             var value = (tblOrderDetail)((Button)sender).CommandParameter;
             if (CrossConnectivity.Current.IsConnected)
@@ -81,7 +81,7 @@ namespace AlteTix.Views
                 try
                 {
                     HttpClient client1 = new HttpClient();
-                    HttpResponseMessage response1 = await client1.DeleteAsync(string.Format("http://203.0.113.10:2024/api/DeleteOrderDetail/" + value.intOrderDetailId));
+                    HttpResponseMessage response1 = await client1.DeleteAsync(string.Format(Helpers.Setings.ApiUrl + "/api/DeleteOrderDetail/" + value.intOrderDetailId));
                     OnGetList(idd);
                 }
                 catch (Exception ex)

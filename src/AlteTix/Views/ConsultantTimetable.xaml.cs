@@ -44,7 +44,7 @@ namespace AlteTix.Views
                     {
 
                         var httpClient = new HttpClient();
-                        var content = await httpClient.GetStringAsync("http://203.0.113.10:2024/api/GetConsultantTimeTable/" + consultantid);
+                        var content = await httpClient.GetStringAsync(Helpers.Setings.ApiUrl + "/api/GetConsultantTimeTable/" + consultantid);
                         consultantTimeTable = JsonConvert.DeserializeObject<List<procGetConsultantTimetableAPI_Result>>(content);
 
                         var consultantTimeTableList = new List<procGetConsultantTimetableAPI_Result>(consultantTimeTable);

@@ -155,7 +155,7 @@ namespace AlteTix.Views
                     HttpClient httpClient = new HttpClient();
                     HttpContent content = new StringContent(JsonConvert.SerializeObject(mm));
                     content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-                    await httpClient.PostAsync("http://203.0.113.10:2024/api/SendEmail", content);
+                    await httpClient.PostAsync(Helpers.Setings.ApiUrl + "/api/SendEmail", content);
                     await DisplayAlert("Sent", "Email sent successfully. We will contact you soon.", "Ok");
                     await Navigation.PushAsync(new Home());
                 }

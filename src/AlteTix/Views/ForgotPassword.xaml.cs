@@ -21,7 +21,7 @@ namespace AlteTix.Views
                 keyValues.Add(new KeyValuePair<string, string>("intMrNo", Mrno.Text));
                 keyValues.Add(new KeyValuePair<string, string>("Message", "Test Message"));
 
-                var request = new HttpRequestMessage(HttpMethod.Post, "http://203.0.113.10:2024/api/ForgotPasswords");
+                var request = new HttpRequestMessage(HttpMethod.Post, Helpers.Setings.ApiUrl + "/api/ForgotPasswords");
 
                 request.Content = new FormUrlEncodedContent(keyValues);
 

@@ -107,7 +107,7 @@ namespace AlteTix.Views
                     kvp.Add(new KeyValuePair<string, string>("username", EntryUsername.Text));
                     kvp.Add(new KeyValuePair<string, string>("password", EntryPassword.Text));
                     kvp.Add(new KeyValuePair<string, string>("grant_type", "password"));
-                        HttpRequestMessage request = new HttpRequestMessage(method: HttpMethod.Post, "http://203.0.113.10:2024/Token");
+                        HttpRequestMessage request = new HttpRequestMessage(method: HttpMethod.Post, Setings.ApiUrl + "/Token");
                     request.Content = new FormUrlEncodedContent(kvp);
                     HttpClient client = new HttpClient();
                     var out1 = await client.SendAsync(request);

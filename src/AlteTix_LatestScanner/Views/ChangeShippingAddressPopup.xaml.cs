@@ -135,7 +135,7 @@ namespace AlteTix.Views
 
                     HttpContent content = new StringContent(_obj);
                     content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-                    var response = await httpClient.PutAsync("http://203.0.113.10:51583/api/tblShippingAddresses/" + Setings.addressId, content);
+                    var response = await httpClient.PutAsync(Setings.ApiUrl + "/api/tblShippingAddresses/" + Setings.addressId, content);
 
                     Console.WriteLine(response.IsSuccessStatusCode);
                     if (response.IsSuccessStatusCode)

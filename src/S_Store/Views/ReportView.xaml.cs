@@ -1,5 +1,3 @@
-using AlteTix.ViewModels;
-using AlteTix.Models;
 using AlteTix.Services;
 using System;
 using Xamarin.Essentials;
@@ -42,7 +40,7 @@ namespace AlteTix.Views
 
                 activity.IsRunning = true;
                 activity.IsVisible = true;
-                documenStream = DependencyService.Get<IDownloader>().DownloadPdfStream("http://203.0.113.10:2024/api/Report/" + Helpers.Setings.intPatientOrderDetailCode + "/" + Helpers.Setings.intReportTypeCode, "Report");
+                documenStream = DependencyService.Get<IDownloader>().DownloadPdfStream(Helpers.Setings.ApiUrl + "/api/Report/" + Helpers.Setings.intPatientOrderDetailCode + "/" + Helpers.Setings.intReportTypeCode, "Report");
                 web.Toolbar.Enabled = true;
                 web.LoadDocument(documenStream);
                 activity.IsRunning = false;
@@ -69,7 +67,7 @@ namespace AlteTix.Views
 
                 if (status == PermissionStatus.Granted)
                 {
-                    await CrossShareFile.Current.ShareRemoteFile("http://203.0.113.10:2024/api/Report/" + Helpers.Setings.intPatientOrderDetailCode + "/" + Helpers.Setings.intReportTypeCode, "Report.pdf", "");
+                    await CrossShareFile.Current.ShareRemoteFile(Helpers.Setings.ApiUrl + "/api/Report/" + Helpers.Setings.intPatientOrderDetailCode + "/" + Helpers.Setings.intReportTypeCode, "Report.pdf", "");
                 }
                 else if (status != PermissionStatus.Unknown)
                 {

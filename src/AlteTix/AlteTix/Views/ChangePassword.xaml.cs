@@ -103,7 +103,7 @@ namespace AlteTix.Views
                         var client1 = new HttpClient();
                         var content = new StringContent(JsonConvert.SerializeObject(tbluser));
                         content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
-                        var result = await client1.PutAsync("http://203.0.113.10:2024/api/UpdatePassword", content);
+                        var result = await client1.PutAsync(Setings.ApiUrl + "/api/UpdatePassword", content);
                         await DisplayAlert("Message", "Password updated successfully", "Ok");
                         await Navigation.PushAsync(new Views.Home());
                     }

@@ -15,5 +15,10 @@ namespace AlteTix.Views
 				return image;
 			});
 		}
+
+        private async void Handle_Tapped_10(object sender, System.EventArgs e)
+        {
+            await Navigation.PushAsync(new ServiceList());
+        }
     }
 }

@@ -1,8 +1,6 @@
 using AlteTix.Helpers;
 using AlteTix.Model;
 using AlteTix.Services;
-using AlteTix.View_Model;
-using PlacesSearchBar;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -121,7 +119,7 @@ namespace AlteTix.Views
         {
             var httpClient = new HttpClient();
             var url = string.Format(
-                 "https://maps.googleapis.com/maps/api/geocode/json?latlng={0}&key=YOUR_GOOGLE_MAPS_API_KEY", latlng);
+                 Setings.MapsUrl + "/maps/api/geocode/json?latlng={0}&key=YOUR_GOOGLE_MAPS_API_KEY", latlng);
 
             var jsonResult = await httpClient.GetStringAsync(url);
 
@@ -251,7 +249,7 @@ namespace AlteTix.Views
                 {
                     activity.IsRunning = true;
                     activity.IsVisible = true;
-                    var responseContent = await new HttpClient().GetStringAsync("http://203.0.113.10:2024/api/GetSectors/");
+                    var responseContent = await new HttpClient().GetStringAsync(Setings.ApiUrl + "/api/GetSectors/");
                     consultantSlots = JsonConvert.DeserializeObject<List<tblSector>>(responseContent);
                     var collection = new ObservableCollection<tblSector>(consultantSlots);
                     consultantSlots.Clear();
@@ -470,7 +468,7 @@ namespace AlteTix.Views
                         HttpClient client = new HttpClient();
                         HttpContent httpContent = new StringContent(JsonConvert.SerializeObject(reqorder));
                         httpContent.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-                        HttpResponseMessage response = await client.PostAsync("http://203.0.113.10:2024/api/InsertRequestOrder", httpContent);
+                        HttpResponseMessage response = await client.PostAsync(Setings.ApiUrl + "/api/InsertRequestOrder", httpContent);
                         Console.WriteLine(response.IsSuccessStatusCode);
 
                         if (response.IsSuccessStatusCode)// if order is being uploaded succesfully

@@ -1,4 +1,3 @@
-using AppBaseMVVM.Models;
 using Newtonsoft.Json;
 using AlteTix.CustomControls;
 using AlteTix.Helpers;
@@ -102,7 +101,7 @@ namespace AlteTix.Views
                     activity.IsVisible = true;
                     HttpClient httpPrvs2 = new HttpClient();
 
-                    string restUrldoctor = "http://203.0.113.10:2024/api/GetOrders/" + Setings.userid + "/0";
+                    string restUrldoctor = Setings.ApiUrl + "/api/GetOrders/" + Setings.userid + "/0";
                     var uridoctor = new Uri(string.Format(restUrldoctor, string.Empty));
                     var responsedoctor = await httpPrvs2.GetStringAsync(uridoctor);
                     consultantSlots = JsonConvert.DeserializeObject<List<tblOrder>>(responsedoctor);
@@ -212,7 +211,7 @@ namespace AlteTix.Views
                     activity.IsVisible = true;
                     HttpClient httpPrvs2 = new HttpClient();
 
-                    string restUrldoctor = "http://203.0.113.10:2024/api/GetOrders/" + Setings.userid + "/0";
+                    string restUrldoctor = Setings.ApiUrl + "/api/GetOrders/" + Setings.userid + "/0";
                     var uridoctor = new Uri(string.Format(restUrldoctor, string.Empty));
                     var responsedoctor = await httpPrvs2.GetStringAsync(uridoctor);
                     consultantSlots = JsonConvert.DeserializeObject<List<tblOrder>>(responsedoctor);
@@ -334,7 +333,7 @@ namespace AlteTix.Views
 
                         HttpContent contentpost = new StringContent(JsonConvert.SerializeObject(orderstatus));
                         contentpost.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-                        var result = await client.PutAsync("http://203.0.113.10:2024/api/OrderStatusChange/" + itemm.intOrderId, contentpost);
+                        var result = await client.PutAsync(Setings.ApiUrl + "/api/OrderStatusChange/" + itemm.intOrderId, contentpost);
                         Console.WriteLine(result.IsSuccessStatusCode);
                         if (result.IsSuccessStatusCode)
                         {
@@ -435,7 +434,7 @@ namespace AlteTix.Views
 
                             HttpContent contentpost = new StringContent(JsonConvert.SerializeObject(orderstatus));
                             contentpost.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-                            var result = await client.PutAsync("http://203.0.113.10:2024/api/OrderStatusChange/" + orderid, contentpost);
+                            var result = await client.PutAsync(Setings.ApiUrl + "/api/OrderStatusChange/" + orderid, contentpost);
                             Console.WriteLine(result.IsSuccessStatusCode);
                             if (result.IsSuccessStatusCode)
                             {

@@ -22,7 +22,7 @@ namespace AlteTix
             {
                 try
                 {
-                    await CrossShareFile.Current.ShareRemoteFile("http://203.0.113.10:2024/api/Report/RetrieveFile/"+Setings.intPatientOrderDetailCode+"/"+Setings.intReportTypeCode, "Report.pdf", "");
+                    await CrossShareFile.Current.ShareRemoteFile(Setings.ApiUrl + "/api/Report/RetrieveFile/"+Setings.intPatientOrderDetailCode+"/"+Setings.intReportTypeCode, "Report.pdf", "");
                 }
                 catch (Exception)
                 {
@@ -34,7 +34,7 @@ namespace AlteTix
             }
             else
             {
-                await CrossShareFile.Current.ShareRemoteFile("http://203.0.113.10:2024/api/Report/RetrieveFile/"+Setings.intPatientOrderDetailCode+"/"+Setings.intReportTypeCode, "Report.pdf", "");
+                await CrossShareFile.Current.ShareRemoteFile(Setings.ApiUrl + "/api/Report/RetrieveFile/"+Setings.intPatientOrderDetailCode+"/"+Setings.intReportTypeCode, "Report.pdf", "");
             }
         }
         protected override async void OnAppearing()
@@ -55,7 +55,7 @@ namespace AlteTix
                 if (Device.RuntimePlatform == "Android")
                 {
                     string filepath = string.Empty;
-                    string url = "http://203.0.113.10:2024/api/Report/RetrieveFile/" + intPatientOrderDetailCode + "/" + intReportTypeCode;
+                    string url = Setings.ApiUrl + "/api/Report/RetrieveFile/" + intPatientOrderDetailCode + "/" + intReportTypeCode;
 
                     if (Device.RuntimePlatform == "Android")
                     {
@@ -92,7 +92,7 @@ namespace AlteTix
                 }
                 else
                 {
-                    PdfView.Source = "http://203.0.113.10:2024/api/Report/RetrieveFile/" + intPatientOrderDetailCode +"/"+ intReportTypeCode;
+                    PdfView.Source = Setings.ApiUrl + "/api/Report/RetrieveFile/" + intPatientOrderDetailCode +"/"+ intReportTypeCode;
 
                 }
 

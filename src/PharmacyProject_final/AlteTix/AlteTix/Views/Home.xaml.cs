@@ -51,7 +51,7 @@ namespace AlteTix.Views
 
                     contentUpdate.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
 
-                    HttpResponseMessage hrmUpdate = await hcUpdate.PutAsync("http://203.0.113.10:51583/api/UpdatePatientAndroidToken", contentUpdate);
+                    HttpResponseMessage hrmUpdate = await hcUpdate.PutAsync(Setings.ApiUrl + "/api/UpdatePatientAndroidToken", contentUpdate);
 
                 }
                 catch (Exception ex)
@@ -75,7 +75,7 @@ namespace AlteTix.Views
 
                     contentUpdate.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
 
-                    HttpResponseMessage hrmUpdate = await hcUpdate.PutAsync("http://203.0.113.10:51583/api/UpdatePatientIOSToken", contentUpdate);
+                    HttpResponseMessage hrmUpdate = await hcUpdate.PutAsync(Setings.ApiUrl + "/api/UpdatePatientIOSToken", contentUpdate);
 
                 }
                 catch (Exception ex)

@@ -106,7 +106,7 @@ namespace AlteTix.Views
                         activity.IsRunning = true;
                         HttpClient client = new HttpClient();
 
-                        var content = await client.GetStringAsync("http://203.0.113.10:2024/api/GetConsultants");
+                        var content = await client.GetStringAsync(Helpers.Setings.ApiUrl + "/api/GetConsultants");
 
                         consultantList = JsonConvert.DeserializeObject<List<procConsultantListForMobileAPI_Result>>(content);
                         ObservableCollection<procConsultantListForMobileAPI_Result> ConsultantList = new ObservableCollection<procConsultantListForMobileAPI_Result>(consultantList);

@@ -31,7 +31,7 @@ namespace AlteTix.Views
                         activity.IsRunning = true;
                         activity.IsVisible = true;
                         var httpClient = new HttpClient();
-                        var res = await httpClient.GetStringAsync("http://172.16.4.212:51583/api/GetLastOrder");
+                        var res = await httpClient.GetStringAsync(Helpers.Setings.ApiUrl + "/api/GetLastOrder");
 
                         var readings = JsonConvert.DeserializeObject<dynamic>(res);
                        

@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace AlteTix
+{
+    public class LoginEntry : Entry
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace AlteTix.Controls
+{
+    public class PdfWebView : WebView
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace AlteTix.CustomControls
+{
+    public class CustomTimePicker24H : TimePicker
+    {
+    }
+}

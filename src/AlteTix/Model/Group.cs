@@ -1,0 +1,6 @@
+namespace AlteTix.Model
+{
+    public class Group
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace AlteTix.Views
+{
+    public class PaymentViewModel
+    {
+    }
+}

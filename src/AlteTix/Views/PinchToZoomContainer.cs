@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace AlteTix.Views
+{
+    public class PinchToZoomContainer : ContentView
+    {
+    }
+}

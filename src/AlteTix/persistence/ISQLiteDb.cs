@@ -1,0 +1,9 @@
+using SQLite;
+
+namespace AlteTix.persistence
+{
+    public interface ISQLiteDb
+    {
+        SQLiteAsyncConnection GetConnection();
+    }
+}
