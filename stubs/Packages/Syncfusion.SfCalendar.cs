@@ -43,7 +43,7 @@ namespace Syncfusion.SfCalendar.XForms
         {
             if (!CanInteract || date.Date < MinDate.Date) return;
             SelectedDate = date.Date;
-            OnCalendarTapped?.Invoke(this, new CalendarTappedEventArgs { DateTime = date.Date });
+            Forms.Gesture(() => OnCalendarTapped?.Invoke(this, new CalendarTappedEventArgs { DateTime = date.Date }));
         }
     }
 }

@@ -32,7 +32,7 @@ namespace Syncfusion.ListView.XForms
         public bool Tap(object item)
         {
             if (!CanInteract || _rows.RowOf(item) == null) return false;
-            ItemTapped?.Invoke(this, new ItemTappedEventArgs(item));
+            Forms.Gesture(() => ItemTapped?.Invoke(this, new ItemTappedEventArgs(item)));
             return true;
         }
     }

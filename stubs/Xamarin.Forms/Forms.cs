@@ -40,7 +40,21 @@ namespace Xamarin.Forms
         public static void RunUntilIdle(int timeoutMilliseconds = 20000) => MainThread.RunUntilIdle(timeoutMilliseconds);
 
         // The hardware back button: the top page handles it, else the navigation pops.
-        public static bool PressBack() => Application.Current?.MainPage?.SendBackButtonPressed() ?? false;
+        public static bool PressBack()
+        {
+            var handled = false;
+            Gesture(() => handled = Application.Current?.MainPage?.SendBackButtonPressed() ?? false);
+            return handled;
+        }
+
+        // A user's gesture reaches the app on the main thread: its handlers run with the main thread's context.
+        public static void Gesture(Action userAction)
+        {
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(MainThread);
+            try { userAction(); }
+            finally { SynchronizationContext.SetSynchronizationContext(previous); }
+        }
 
         internal static Task<object> Show(Alert alert)
         {

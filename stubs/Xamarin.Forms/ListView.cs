@@ -132,7 +132,7 @@ namespace Xamarin.Forms
             if (!CanInteract || cell == null || !cell.IsEnabled) return false;
             object group = null;
             if (IsGroupingEnabled) group = _headers.Select(h => h.Key).FirstOrDefault(g => ((IEnumerable)g).Cast<object>().Contains(item));
-            ItemTapped?.Invoke(this, new ItemTappedEventArgs(group, item, Items.ToList().IndexOf(item)));
+            Forms.Gesture(() => ItemTapped?.Invoke(this, new ItemTappedEventArgs(group, item, Items.ToList().IndexOf(item))));
             return true;
         }
     }

@@ -63,10 +63,13 @@ namespace Xamarin.Forms
         {
             if (!CanInteract) return false;
             if (IsFocused) return true;
-            if (s_focused != null && s_focused != this) s_focused.Unfocus();
-            s_focused = this;
-            IsFocused = true;
-            Focused?.Invoke(this, new FocusEventArgs(this, true));
+            Forms.Gesture(() =>
+            {
+                if (s_focused != null && s_focused != this) s_focused.Unfocus();
+                s_focused = this;
+                IsFocused = true;
+                Focused?.Invoke(this, new FocusEventArgs(this, true));
+            });
             return true;
         }
 
@@ -75,7 +78,7 @@ namespace Xamarin.Forms
             if (!IsFocused) return;
             IsFocused = false;
             if (s_focused == this) s_focused = null;
-            Unfocused?.Invoke(this, new FocusEventArgs(this, false));
+            Forms.Gesture(() => Unfocused?.Invoke(this, new FocusEventArgs(this, false)));
         }
 
         sealed class BehaviorCollection : ElementCollection<Behavior>
@@ -101,7 +104,7 @@ namespace Xamarin.Forms
             for (Element e = this; e != null; e = e.Parent)
                 if (e is View v && v._gestures != null && v._gestures.OfType<TapGestureRecognizer>().Any())
                 {
-                    foreach (var t in v._gestures.OfType<TapGestureRecognizer>().ToList()) t.SendTapped(v);
+                    Forms.Gesture(() => { foreach (var t in v._gestures.OfType<TapGestureRecognizer>().ToList()) t.SendTapped(v); });
                     return true;
                 }
             return false;
@@ -159,7 +162,7 @@ namespace Xamarin.Forms
         public bool Click()
         {
             if (!CanInteract) return false;
-            SendClicked();
+            Forms.Gesture(SendClicked);
             return true;
         }
     }
@@ -190,7 +193,7 @@ namespace Xamarin.Forms
         public bool Type(string text)
         {
             if (!CanInteract) return false;
-            foreach (var c in text) Text = (Text ?? "") + c;
+            Forms.Gesture(() => { foreach (var c in text) Text = (Text ?? "") + c; });
             return true;
         }
     }
@@ -251,7 +254,7 @@ namespace Xamarin.Forms
         {
             var index = Items.IndexOf(shown);
             if (!CanInteract || index < 0) return false;
-            SelectedIndex = index;
+            Forms.Gesture(() => SelectedIndex = index);
             Unfocus();
             return true;
         }
@@ -283,7 +286,7 @@ namespace Xamarin.Forms
         public bool Choose(DateTime date)
         {
             if (!CanInteract || date.Date < MinimumDate.Date || date.Date > MaximumDate.Date) return false;
-            Date = date;
+            Forms.Gesture(() => Date = date);
             Unfocus();
             return true;
         }
@@ -297,7 +300,7 @@ namespace Xamarin.Forms
         public bool Choose(TimeSpan time)
         {
             if (!CanInteract) return false;
-            Time = time;
+            Forms.Gesture(() => Time = time);
             Unfocus();
             return true;
         }
@@ -367,7 +370,7 @@ namespace Xamarin.Forms
         public string Text { get; set; }
         public ImageSource IconImageSource { get; set; }
         public event EventHandler Clicked;
-        public void Activate() => Clicked?.Invoke(this, EventArgs.Empty);
+        public void Activate() => Forms.Gesture(() => Clicked?.Invoke(this, EventArgs.Empty));
     }
 
     public static class ViewExtensions
