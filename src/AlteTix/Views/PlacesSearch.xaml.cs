@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Net.Http;
 using AlteTix.Helpers;
 using Newtonsoft.Json;
@@ -53,8 +52,8 @@ namespace AlteTix.Views
             var place = e.Item as RequestSample.results;
             if (place == null)
                 return;
-            var lat = place.geometry.location.lat.ToString(CultureInfo.InvariantCulture);
-            var lng = place.geometry.location.lng.ToString(CultureInfo.InvariantCulture);
+            var lat = place.geometry.location.lat.ToString();
+            var lng = place.geometry.location.lng.ToString();
             await Navigation.PushAsync(new RequestSample(lat, lng, place.formatted_address));
         }
     }
