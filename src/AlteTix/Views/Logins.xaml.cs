@@ -118,7 +118,7 @@ namespace AlteTix.Views
                     Setings.DisplayName = jobject.Value<string>("displayname");
                     Setings.userid = jobject.Value<string>("userid");
                     Setings.Mobile = jobject.Value<string>("mobile");
-                    Setings.Mobile = String.Format("{0:###-#######}", Convert.ToUInt64(Setings.Mobile));
+                    Setings.Mobile = String.Format("{0:###-#######}", Convert.ToUInt64(jobject.Value<string>("mobile")));
                     Setings.mrno = jobject.Value<string>("mrno");
                     Setings.fathername = jobject.Value<string>("fathername");
                     Setings.husbandname = jobject.Value<string>("husbandname");
