@@ -131,5 +131,141 @@ namespace AlteTix.Tests
             Assert.IsType<Profile>(Nav.CurrentPage);
             Assert.Equal("Sana Usman", Label("patientname"));
         }
+
+        void Focus(string field) { Assert.True(Named<Entry>(field).Focus()); Forms.RunUntilIdle(); }
+
+        void ChooseDob() { Focus("dobtext"); Assert.True(Named<DatePicker>("dob").Choose(new DateTime(1995, 7, 20))); Forms.RunUntilIdle(); }
+
+        void Pick(string field, string picker, string item)
+        {
+            Focus(field);
+            Assert.True(Named<Picker>(picker).Choose(item));
+            Forms.RunUntilIdle();
+        }
+
+        void Register() { Assert.True(Named<Image>("registerbtn").Tap()); Forms.RunUntilIdle(); }
+
+        // Fills Registers the way a new patient does, up to the verification code.
+        string FillRegistration(string cnic = "3520212345671")
+        {
+            Tap("Profile");
+            Tap("Register");
+            Pick("titletext", "title", "Ms");
+            Type("firstname", "Ayesha");
+            Type("lastname", "Khan");
+            Type("fathername", "Imran Khan");
+            Type("email", "ayesha@example.pk");
+            Pick("gendertext", "gender", "Female");
+            ChooseDob();
+            Type("addresstext", "House 3, G-9/1, Islamabad");
+            Type("cnic", cnic);
+            Pick("maritalstatustext", "maritalstatus", "Single");
+            Focus("citytext");
+            Type("medicine", "pindi");
+            var city = Named<ListView>("city");
+            Assert.Equal(new[] { "Rawalpindi" }, city.Items.Cast<tblCity>().Select(c => c.strName));
+            Assert.True(city.Tap(city.Items[0]));
+            Forms.RunUntilIdle();
+            Type("contact", "3001234567");
+            Answer(true);
+            Tap("Get Code");
+            return Regex.Match(Assert.Single(Server.Store.SmsTo("3001234567")).Body, @"\d{4}").Value;
+        }
+
+        [Fact]
+        public void Register_sends_the_code_registers_logs_in_and_the_new_pair_logs_in_again()
+        {
+            var code = FillRegistration();
+            Assert.Contains(code, Assert.Single(Server.Store.MailTo("ayesha@example.pk")).Body);
+            Assert.Equal(("Rawalpindi", "300-1234567", "35202-1234567-1"), (Named<Entry>("citytext").Text, Named<Entry>("contact").Text, Named<Entry>("cnic").Text));
+            Type("verificationcode", code);
+            Register();
+
+            Assert.Equal("Register Successful", LastAlert.Title);
+            var patient = Server.Store.Patients.Last();
+            Assert.Equal(("Ayesha Khan", 276, "3001234567", new DateTime(1995, 7, 20)), (patient.strDisplayName, patient.intCityCode, patient.strMobileNo, patient.dtBirth));
+            Assert.Contains($"record no - {patient.strMrNo}\nYour password - {patient.strPassword}", LastAlert.Message);
+            Assert.IsType<Home>(Nav.CurrentPage);
+            Assert.Equal("Hi, Ayesha Khan", Label("username"));
+            Answer(true);
+            Tap("Logout");
+            LogIn(patient.strMrNo, patient.strPassword);
+            Assert.Equal("Hi, Ayesha Khan", Label("username"));
+        }
+    
+
+        [Fact]
+        public void Register_checks_each_field_in_the_pages_order_and_a_wrong_code_registers_nothing()
+        {
+            Tap("Profile");
+            Tap("Register");
+            var steps = new (Action fill, string title)[]
+            {
+                (() => { }, "Title"),
+                (() => Pick("titletext", "title", "Mrs"), "First Name"),
+                (() => Type("firstname", "Sa"), "First Name"),
+                (() => { Type("firstname", "ra"); Type("middlename", "Ba"); }, "Middle Name"),
+                (() => { Type("middlename", "no"); Type("lastname", "Ma"); }, "Last Name"),
+                (() => Type("lastname", "lik"), "Father Name"),
+                (() => Type("fathername", "Aslam"), "Email"),
+                (() => Type("email", "sara@"), "Email"),
+                (() => Type("email", "example.pk"), "Gender"),
+                (() => Pick("gendertext", "gender", "Female"), "DOB"),
+                (ChooseDob, "Address"),
+                (() => Type("addresstext", "F-8"), "Marital Status"),
+                (() => Type("cnic", "35202"), "CNIC"),
+                (() => Type("cnic", "7654321"), "CNIC"),
+                (() => Type("cnic", "9"), "Marital Status"),
+                (() => Pick("maritalstatustext", "maritalstatus", "Married"), "City"),
+                (() => Type("husbandname", "Bi"), "Husband Name"),
+                (() => Type("husbandname", "lal"), "City"),
+                (() => { Focus("citytext"); Assert.True(Named<ListView>("city").Tap(Named<ListView>("city").Items[0])); }, "Phone No"),
+                (() => Type("contact", "300123"), "Phone No"),
+                (() => Type("contact", "4567"), "Verification Failed"),
+            };
+            Assert.Equal(steps.Select(s => s.title), steps.Select(s => { s.fill(); Forms.RunUntilIdle(); Register(); return LastAlert.Title; }));
+            Type("verificationcode", "0000");
+            Register();
+            Assert.Equal("Verification Code not matched", LastAlert.Message);
+            Assert.Equal(2, Server.Store.Patients.Count);
+        }
+    
+
+        [Fact]
+        public void Register_refuses_a_CNIC_that_is_already_registered()
+        {
+            var code = FillRegistration("3740512345671");
+            Type("verificationcode", code);
+            Register();
+
+            Assert.Equal(("CNIC", "A patient with same CNIC already registered."), (LastAlert.Title, LastAlert.Message));
+            Assert.Equal(2, Server.Store.Patients.Count);
+            Assert.IsType<Registers>(Nav.CurrentPage);
+        }
+
+        [Fact]
+        public void Get_code_needs_a_masked_phone_and_an_email_and_asks_before_sending()
+        {
+            Tap("Profile");
+            Tap("Register");
+            Type("contact", "30012345");
+            Tap("Get Code");
+            Assert.Equal("Phone No", LastAlert.Title);
+            Type("contact", "6789");
+            Assert.Equal("300-1234567", Named<Entry>("contact").Text);
+            Type("cnic", "3520212345671999");
+            Assert.Equal("35202-1234567-1", Named<Entry>("cnic").Text);
+            Tap("Get Code");
+            Assert.Equal("Email", LastAlert.Title);
+            Type("email", "a@b.pk");
+            Tap("Get Code");
+
+            Assert.Equal("Are you sure to get verification code on this 300-1234567", LastAlert.Message);
+            Assert.Empty(Server.Store.Outbox);
+            Answer(true);
+            Tap("Get Code");
+            Assert.Equal("A verification code has been sent on your Email and Mobile No", LastAlert.Message);
+            Assert.Equal(new[] { "sms", "email" }, Server.Store.Outbox.Select(m => m.Kind));
+        }
     }
 }
