@@ -91,7 +91,7 @@ namespace Xamarin.Forms
             {
                 while (true)
                 {
-                    if (_queue.TryTake(out var work, Volatile.Read(ref _operations) > 0 ? 20 : 50)) { work.Key(work.Value); continue; }
+                    if (_queue.TryTake(out var work, Volatile.Read(ref _operations) > 0 ? 20 : 10)) { work.Key(work.Value); continue; }
                     if (Volatile.Read(ref _operations) == 0 && _queue.Count == 0) return;
                     if (watch.ElapsedMilliseconds > timeoutMilliseconds)
                         throw new TimeoutException($"The main thread did not become idle within {timeoutMilliseconds} ms ({_operations} handlers pending).");

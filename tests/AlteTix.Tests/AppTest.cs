@@ -27,6 +27,7 @@ namespace AlteTix.Tests
             _phone = Directory.CreateTempSubdirectory("alte-tix-phone").FullName;
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", _phone);
             CrossSettings.Folder = Path.Combine(_phone, "settings");
+            Plugin.ShareFile.CrossShareFile.Folder = Path.Combine(_phone, "shared");
             CrossPermissions.Current.Reset();
             CrossMedia.Current.CameraPhoto = CrossMedia.Current.GalleryPhoto = null;
             CrossGeolocator.Current.Position = null;

@@ -31,6 +31,24 @@ namespace AlteTix.Tests
         }
 
         [Fact]
+        public void A_photo_picked_from_the_gallery_goes_with_the_message()
+        {
+            var photo = Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME"), "photo.jpg");
+            File.WriteAllBytes(photo, new byte[] { 0xFF, 0xD8, 1, 2, 3, 0xFF, 0xD9 });
+            Plugin.Media.CrossMedia.Current.GalleryPhoto = photo;
+            LogIn();
+            Tap("Contact Us");
+            Tap("Pick File");
+            Assert.True(Named<Entry>("path").IsVisible);
+            Assert.Equal("File Selected", Text("path"));
+            Type("subject", "Prescription");
+            Type("addresslshipping", "Please see the photo.");
+            Tap("Submit");
+
+            Assert.Equal(File.ReadAllBytes(photo), Assert.Single(Server.Store.MailTo(Server.Store.HospitalEmail)).Attachment);
+        }
+
+        [Fact]
         public void The_menu_strip_and_the_details_show_only_when_logged_in()
         {
             Tap("Contact Us");

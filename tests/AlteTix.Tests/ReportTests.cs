@@ -87,7 +87,6 @@ namespace AlteTix.Tests
         public void Share_downloads_Report_pdf_only_with_storage_permission(PermissionStatus storage)
         {
             var shared = Path.Combine(CrossShareFile.Folder, "Report.pdf");
-            File.Delete(shared);
             var row = View("HbA1c");
             CrossPermissions.Current.Set(Permission.Storage, storage);
 
