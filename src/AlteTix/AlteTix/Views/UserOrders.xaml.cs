@@ -159,7 +159,7 @@ namespace AlteTix.Views
                             x.strStatus = "Sample Collected";
                             x.statusColor = "Green";
                             x.isVisibleRejected = "false";
-                            x.isVisibleAccepted = "true";
+                            x.isVisibleAccepted = "false";
                             x.txt = "View Bill";
                         }
                         else if (item.intStatus == 6)

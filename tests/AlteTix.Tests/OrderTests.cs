@@ -1,0 +1,141 @@
+using System.Text;
+using AlteTix.CustomControls;
+using AlteTix.Model;
+using AlteTix.Views;
+using Plugin.FirebasePushNotification;
+using Syncfusion.SfPdfViewer.XForms;
+using Xamarin.Forms;
+
+namespace AlteTix.Tests
+{
+    public class OrderTests : AppTest
+    {
+        ListView Orders => Named<ListView>("MyListView");
+        tblOrder Row(string code) => Orders.Items.Cast<tblOrder>().Single(o => o.strOrderCode == code);
+        Cell CellOf(string code) => Orders.CellOf(Row(code));
+        string[] ButtonsOf(string code) => CellOf(code).Descendants().OfType<Button>().Where(b => b.CanInteract).Select(b => b.Text).ToArray();
+        AlteTixApi.Order Stored(string code) => Server.Store.Orders.Single(o => o.strOrderCode == code);
+
+        void OpenMyOrders() { LogIn(); Tap("My Orders"); Assert.IsType<UserOrders>(Screen); }
+
+        [Fact]
+        public void My_orders_show_every_order_with_its_status_text_colour_and_buttons()
+        {
+            OpenMyOrders();
+
+            var expected = new[]
+            {
+                ("ORD-00006", "Pending", "Red", "Accept,Reject"), ("ORD-00005", "Accepted", "Green", ""),
+                ("ORD-00004", "Rejected", "Red", "Accept"), ("ORD-00003", "In-Process", "Green", ""),
+                ("ORD-00002", "Sample Collected", "Green", ""), ("ORD-00001", "Completed", "Blue", "View Bill"),
+            };
+            Assert.Equal(expected.Select(e => e.Item1), Orders.Items.Cast<tblOrder>().Select(o => o.strOrderCode));
+            foreach (var (code, text, colour, buttons) in expected)
+            {
+                var status = CellOf(code).FindByText<Label>(text);
+                Assert.NotNull(status);
+                Assert.Equal(typeof(Color).GetField(colour).GetValue(null), status.TextColor);
+                Assert.Equal(buttons, string.Join(",", ButtonsOf(code)));
+            }
+            Assert.NotNull(CellOf("ORD-00006").FindByText<Label>("*Please take an action for further process"));
+        }
+
+        [Fact]
+        public void Order_detail_popup_lists_items_and_X_deletes_one_then_closing_reloads_the_orders()
+        {
+            OpenMyOrders();
+            Assert.True(Orders.Tap(Row("ORD-00005")));
+            Forms.RunUntilIdle();
+            var popup = Assert.IsType<UserOrderDetailPopup>(Screen);
+            var items = Named<ListView>("mylistview");
+            Assert.Equal(new[] { "Thyroid Profile (T3, T4, TSH)", "Hepatitis B Surface Antigen", "Blood Sugar Fasting" },
+                items.Items.Cast<tblOrderDetail>().Select(d => d.strServiceName));
+            Assert.NotNull(items.CellOf(items.Items[1]).FindByText<Label>("Price - Rs. 900.00"));
+
+            Click(items.CellOf(items.Items[1]).FindByText<Button>("X"));
+
+            Assert.Equal(2750m, Stored("ORD-00005").dblTotalPrice);
+            Assert.Equal(new[] { "Thyroid Profile (T3, T4, TSH)", "Blood Sugar Fasting" },
+                Named<ListView>("mylistview").Items.Cast<tblOrderDetail>().Select(d => d.strServiceName));
+
+            Tap("Blood Sugar Fasting");
+
+            Assert.IsType<UserOrders>(Screen);
+            Assert.NotNull(CellOf("ORD-00005").FindByText<Label>("Total - Rs. 2,750.00"));
+        }
+
+        [Fact]
+        public void Reject_asks_first_and_on_Yes_the_order_shows_Rejected()
+        {
+            OpenMyOrders();
+            Click(CellOf("ORD-00006").FindByText<Button>("Reject"));
+            Assert.Equal("Are you sure you want to reject this order?", LastAlert.Message);
+            Assert.Equal(1, Stored("ORD-00006").intStatus);
+
+            Answer(true);
+            Click(CellOf("ORD-00006").FindByText<Button>("Reject"));
+
+            Assert.Equal("Order has been rejected Successfully", LastAlert.Message);
+            Assert.Equal(3, Stored("ORD-00006").intStatus);
+            Assert.NotNull(CellOf("ORD-00006").FindByText<Label>("Rejected"));
+            Assert.Equal(new[] { "Accept" }, ButtonsOf("ORD-00006"));
+        }
+
+        [Fact]
+        public void Accept_needs_a_payment_method_then_stores_pickup_date_times_and_method()
+        {
+            OpenMyOrders();
+            Assert.False(Named<StackLayout>("dttimestck").IsVisible);
+            Click(CellOf("ORD-00006").FindByText<Button>("Accept"));
+            Assert.True(Named<StackLayout>("dttimestck").IsVisible);
+
+            Tap("Update");
+            Assert.Equal("Please select payment method", LastAlert.Message);
+
+            var from = Named<CustomTimePicker24H>("tmpickerfrom");
+            from.Focus();
+            from.Choose(new TimeSpan(5, 0, 0));
+            Forms.RunUntilIdle();
+            Assert.Equal("our service timing available from 7:00 AM to 11:00 PM", LastAlert.Message);
+
+            var day = DateTime.Today.AddDays(2);
+            Assert.True(Named<DatePicker>("datepicker").Choose(day));
+            Assert.True(Named<Picker>("paymentmethod").Choose("Cash On Delivery"));
+            Answer(true);
+            Tap("Update");
+
+            Assert.Equal("Order accepted Successfully", LastAlert.Message);
+            var o = Stored("ORD-00006");
+            Assert.Equal((2, day, 1), (o.intStatus, o.dtPickup, o.intPaymentMethod));
+            Assert.Equal(TimeSpan.FromSeconds((int)from.Time.TotalSeconds), o.tmFrom);
+            Assert.Equal(TimeSpan.FromSeconds((int)Named<CustomTimePicker24H>("tmpickerto").Time.TotalSeconds), o.tmTo);
+            Assert.NotNull(CellOf("ORD-00006").FindByText<Label>("Accepted"));
+            Assert.False(Named<StackLayout>("dttimestck").IsVisible);
+        }
+
+        [Fact]
+        public void View_Bill_of_a_completed_order_loads_its_bill_PDF()
+        {
+            OpenMyOrders();
+            Click(CellOf("ORD-00001").FindByText<Button>("View Bill"));
+
+            Assert.IsType<ReportViewOPD>(Screen);
+            var pdf = Encoding.Latin1.GetString(Named<SfPdfViewer>("web").DocumentBytes);
+            Assert.StartsWith("%PDF", pdf);
+            Assert.Contains("Bill No: 45001", pdf);
+        }
+
+        [Fact]
+        public void An_opened_push_notification_shows_my_orders_with_that_order_selected()
+        {
+            LogIn();
+            CrossFirebasePushNotification.Current.OpenNotification(new Dictionary<string, object> { ["orderCode"] = "ORD-00002" });
+            Forms.RunUntilIdle();
+
+            Assert.IsType<UserOrders>(Screen);
+            Assert.Equal("ORD-00002", ((tblOrder)Orders.SelectedItem).strOrderCode);
+            Assert.Equal(6, Orders.Items.Count);
+            Assert.Empty(ButtonsOf("ORD-00002"));
+        }
+    }
+}
