@@ -16,6 +16,8 @@ namespace AlteTix.Tests
         string[] ButtonsOf(string code) => CellOf(code).Descendants().OfType<Button>().Where(b => b.CanInteract).Select(b => b.Text).ToArray();
         AlteTixApi.Order Stored(string code) => Server.Store.Orders.Single(o => o.strOrderCode == code);
 
+        static TimeSpan Shown(TimePicker p) => TimeSpan.FromSeconds((int)p.Time.TotalSeconds % 86400); // the clock time it shows
+
         void OpenMyOrders() { LogIn(); Tap("My Orders"); Assert.IsType<UserOrders>(Screen); }
 
         [Fact]
@@ -25,16 +27,16 @@ namespace AlteTix.Tests
 
             var expected = new[]
             {
-                ("ORD-00006", "Pending", "Red", "Accept,Reject"), ("ORD-00005", "Accepted", "Green", ""),
-                ("ORD-00004", "Rejected", "Red", "Accept"), ("ORD-00003", "In-Process", "Green", ""),
-                ("ORD-00002", "Sample Collected", "Green", ""), ("ORD-00001", "Completed", "Blue", "View Bill"),
+                ("ORD-00006", "Pending", Color.Red, "Accept,Reject"), ("ORD-00005", "Accepted", Color.Green, ""),
+                ("ORD-00004", "Rejected", Color.Red, "Accept"), ("ORD-00003", "In-Process", Color.Green, ""),
+                ("ORD-00002", "Sample Collected", Color.Green, ""), ("ORD-00001", "Completed", Color.Blue, "View Bill"),
             };
             Assert.Equal(expected.Select(e => e.Item1), Orders.Items.Cast<tblOrder>().Select(o => o.strOrderCode));
             foreach (var (code, text, colour, buttons) in expected)
             {
                 var status = CellOf(code).FindByText<Label>(text);
                 Assert.NotNull(status);
-                Assert.Equal(typeof(Color).GetField(colour).GetValue(null), status.TextColor);
+                Assert.Equal(colour, status.TextColor);
                 Assert.Equal(buttons, string.Join(",", ButtonsOf(code)));
             }
             Assert.NotNull(CellOf("ORD-00006").FindByText<Label>("*Please take an action for further process"));
@@ -107,8 +109,8 @@ namespace AlteTix.Tests
             Assert.Equal("Order accepted Successfully", LastAlert.Message);
             var o = Stored("ORD-00006");
             Assert.Equal((2, day, 1), (o.intStatus, o.dtPickup, o.intPaymentMethod));
-            Assert.Equal(TimeSpan.FromSeconds((int)from.Time.TotalSeconds), o.tmFrom);
-            Assert.Equal(TimeSpan.FromSeconds((int)Named<CustomTimePicker24H>("tmpickerto").Time.TotalSeconds), o.tmTo);
+            Assert.Equal(Shown(from), o.tmFrom);
+            Assert.Equal(Shown(Named<CustomTimePicker24H>("tmpickerto")), o.tmTo);
             Assert.NotNull(CellOf("ORD-00006").FindByText<Label>("Accepted"));
             Assert.False(Named<StackLayout>("dttimestck").IsVisible);
         }
