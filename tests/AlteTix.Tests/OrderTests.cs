@@ -31,7 +31,8 @@ namespace AlteTix.Tests
                 ("ORD-00004", "Rejected", Color.Red, "Accept"), ("ORD-00003", "In-Process", Color.Green, ""),
                 ("ORD-00002", "Sample Collected", Color.Green, ""), ("ORD-00001", "Completed", Color.Blue, "View Bill"),
             };
-            Assert.Equal(expected.Select(e => e.Item1), Orders.Items.Cast<tblOrder>().Select(o => o.strOrderCode));
+            Assert.Equal(new[] { "3006", "3005", "3004", "3003", "3002", "3001" }, // the invoice number heads each row
+                Orders.Items.Select(o => Orders.CellOf(o).Descendants().OfType<Label>().First().Text));
             foreach (var (code, text, colour, buttons) in expected)
             {
                 var status = CellOf(code).FindByText<Label>(text);

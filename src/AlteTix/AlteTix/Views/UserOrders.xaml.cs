@@ -114,6 +114,7 @@ namespace AlteTix.Views
                         tblOrder x = new tblOrder();
                         x.intOrderId = item.intOrderId;
                         x.strOrderCode = item.strOrderCode;
+                        x.intInvoiceNo = item.intInvoiceNo;
                         x.dblTotalPrice = item.dblTotalPrice;
                         x.intShippingPrice = item.intShippingPrice;
                         x.dtOrderDate = item.dtOrderDate;
@@ -224,6 +225,7 @@ namespace AlteTix.Views
                         tblOrder x = new tblOrder();
                         x.intOrderId = item.intOrderId;
                         x.strOrderCode = item.strOrderCode;
+                        x.intInvoiceNo = item.intInvoiceNo;
                         x.dblTotalPrice = item.dblTotalPrice;
                         x.intShippingPrice = item.intShippingPrice;
                         x.dtOrderDate = item.dtOrderDate;
