@@ -64,6 +64,7 @@ namespace AlteTix.Tests
             Assert.Empty(Cart.Items);
             Assert.False(Named<StackLayout>("checkoutt").IsVisible);
         }
+
         [Fact]
         public void Plus_and_minus_change_qty_and_totals_follow_the_shipping_rule_up_to_1000()
         {
@@ -101,6 +102,7 @@ namespace AlteTix.Tests
             Assert.Empty(Cart.Items);
             Assert.False(Named<Label>("checkoutbtn").CanInteract);
         }
+
         void ToShippingAddress(string mrNo = "200101", string password = "ali12345")
         {
             LogIn(mrNo, password);
