@@ -114,6 +114,7 @@ namespace AlteTix.Views
                         tblOrder x = new tblOrder();
                         x.intOrderId = item.intOrderId;
                         x.strOrderCode = item.strOrderCode;
+                        x.intInvoiceNo = item.intInvoiceNo;
                         x.dblTotalPrice = item.dblTotalPrice;
                         x.intShippingPrice = item.intShippingPrice;
                         x.dtOrderDate = item.dtOrderDate;
@@ -159,7 +160,7 @@ namespace AlteTix.Views
                             x.strStatus = "Sample Collected";
                             x.statusColor = "Green";
                             x.isVisibleRejected = "false";
-                            x.isVisibleAccepted = "true";
+                            x.isVisibleAccepted = "false";
                             x.txt = "View Bill";
                         }
                         else if (item.intStatus == 6)
@@ -224,6 +225,7 @@ namespace AlteTix.Views
                         tblOrder x = new tblOrder();
                         x.intOrderId = item.intOrderId;
                         x.strOrderCode = item.strOrderCode;
+                        x.intInvoiceNo = item.intInvoiceNo;
                         x.dblTotalPrice = item.dblTotalPrice;
                         x.intShippingPrice = item.intShippingPrice;
                         x.dtOrderDate = item.dtOrderDate;
