@@ -68,6 +68,7 @@ namespace AlteTix.Tests
         [Fact]
         public void Plus_and_minus_change_qty_and_totals_follow_the_shipping_rule_up_to_1000()
         {
+            LogIn();
             AddToCart("Blood Sugar Fasting");
             Assert.Equal("PKR 250.00 | PKR 200.00 | PKR 450.00", Totals);
             Click(Row("Blood Sugar Fasting").FindByText<Button>("+"));
@@ -93,6 +94,7 @@ namespace AlteTix.Tests
         [Fact]
         public void X_removes_a_service_from_the_cart_and_the_last_one_hides_checkout()
         {
+            LogIn();
             AddToCart("Complete Blood Count (CBC)", "Lipid Profile");
             Assert.Equal("PKR 2450.00 | PKR 0.00 | PKR 2450.00", Totals);
             Click(Row("Lipid Profile").Descendants().OfType<Button>().First());

@@ -16,5 +16,17 @@ namespace AlteTix.Tests
 
             Assert.IsType<MainLogin>(Nav.CurrentPage);
         }
+
+        [Theory]
+        [InlineData("Appointments")]
+        [InlineData("Profile")]
+        [InlineData("Request Sample")]
+        [InlineData("Lab Services")]
+        public void Tiles_that_need_a_patient_open_MainLogin_for_a_guest(string tile)
+        {
+            Tap(tile);
+
+            Assert.IsType<MainLogin>(Nav.CurrentPage);
+        }
     }
 }

@@ -18,7 +18,14 @@ namespace AlteTix.Views
 
         private async void Handle_Tapped_10(object sender, System.EventArgs e)
         {
-            await Navigation.PushAsync(new ServiceList());
+            if (!string.IsNullOrEmpty(Helpers.Setings.AccessToken))
+            {
+                await Navigation.PushAsync(new ServiceList());
+            }
+            else
+            {
+                await Navigation.PushAsync(new MainLogin());
+            }
         }
     }
 }
