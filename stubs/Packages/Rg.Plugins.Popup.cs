@@ -24,6 +24,17 @@ namespace Rg.Plugins.Popup.Services
     {
         readonly List<PopupPage> stack = new List<PopupPage>();
 
+        // The back button closes the top popup unless the popup handles it itself.
+        public PopupNavigationService()
+        {
+            Forms.BackButtonLayers.Add(() =>
+            {
+                if (stack.Count == 0) return false;
+                if (!stack[stack.Count - 1].SendBackButtonPressed()) PopAsync();
+                return true;
+            });
+        }
+
         /// <summary>The popups shown, the bottom one first.</summary>
         public IReadOnlyList<PopupPage> PopupStack => stack.ToArray();
 

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -39,11 +40,14 @@ namespace Xamarin.Forms
         // Runs the main thread's work until no handler or continuation is pending (timers do not count).
         public static void RunUntilIdle(int timeoutMilliseconds = 20000) => MainThread.RunUntilIdle(timeoutMilliseconds);
 
-        // The hardware back button: the top page handles it, else the navigation pops.
+        // Layers shown above the pages (a popup library's) see the back button first; true when they handled it.
+        public static List<Func<bool>> BackButtonLayers { get; } = new List<Func<bool>>();
+
+        // The hardware back button: a layer above the pages, else the top page handles it, else the navigation pops.
         public static bool PressBack()
         {
             var handled = false;
-            Gesture(() => handled = Application.Current?.MainPage?.SendBackButtonPressed() ?? false);
+            Gesture(() => handled = BackButtonLayers.Any(layer => layer()) || (Application.Current?.MainPage?.SendBackButtonPressed() ?? false));
             return handled;
         }
 

@@ -80,6 +80,9 @@ namespace AlteTix.Tests
             Assert.Equal(days, string.Join(" ", List.Groups.Select(g => List.HeaderOf(g).Descendants().OfType<Label>().Single().Text)));
             Assert.Equal(rows, List.Items.Count(r => RowText(r) == "05:00 PM - 07:00 PM"));
             Assert.Equal(rows == 0, Named<Label>("lblmsg").IsVisible);
+
+            Forms.PressBack();
+            Assert.IsType<DoctoreAppointment>(Screen);
         }
 
         [Fact]
