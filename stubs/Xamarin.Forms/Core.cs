@@ -199,8 +199,6 @@ namespace Xamarin.Forms
 
         static Color FromRgba(uint r, uint g, uint b, uint a) => new Color(r / 255.0, g / 255.0, b / 255.0, a / 255.0);
 
-        public static Color FromRgb(int r, int g, int b) => FromRgba((uint)r, (uint)g, (uint)b, 255);
-
         public override string ToString() => FormattableString.Invariant($"#{(int)(A * 255):X2}{(int)(R * 255):X2}{(int)(G * 255):X2}{(int)(B * 255):X2}");
 
         public static readonly Color Default = new Color(-1, -1, -1, -1);
@@ -254,7 +252,6 @@ namespace Xamarin.Forms
     {
         public static ImageSource FromStream(Func<System.IO.Stream> stream) => new StreamImageSource { Stream = stream };
         public static ImageSource FromFile(string file) => new FileImageSource { File = file };
-        public static ImageSource FromUri(Uri uri) => new UriImageSource { Uri = uri };
         public static implicit operator ImageSource(string source) => source == null ? null : FromFile(source);
     }
 
@@ -267,11 +264,6 @@ namespace Xamarin.Forms
     {
         public string File { get; set; }
         public override string ToString() => File;
-    }
-
-    public sealed class UriImageSource : ImageSource
-    {
-        public Uri Uri { get; set; }
     }
 
     public abstract class WebViewSource

@@ -30,7 +30,6 @@ namespace Xamarin.Forms
         Task PushAsync(Page page, bool animated);
         Task<Page> PopAsync();
         Task<Page> PopAsync(bool animated);
-        Task PopToRootAsync();
     }
 
     public class Page : VisualElement
@@ -76,7 +75,6 @@ namespace Xamarin.Forms
             public Task PushAsync(Page page, bool animated) => Task.CompletedTask;
             public Task<Page> PopAsync() => Task.FromResult<Page>(null);
             public Task<Page> PopAsync(bool animated) => Task.FromResult<Page>(null);
-            public Task PopToRootAsync() => Task.CompletedTask;
         }
     }
 
@@ -91,7 +89,6 @@ namespace Xamarin.Forms
     // A real navigation stack: pushing and popping make pages appear and disappear.
     public class NavigationPage : Page, INavigation
     {
-        static readonly Dictionary<Page, bool> s_hasBar = new Dictionary<Page, bool>();
         readonly List<Page> _stack = new List<Page>();
 
         public NavigationPage(Page root) { Push(root); }
@@ -105,8 +102,7 @@ namespace Xamarin.Forms
 
         public override IEnumerable<Element> LogicalChildren => _stack.ToList();
 
-        public static void SetHasNavigationBar(BindableObject page, bool value) { if (page is Page p) s_hasBar[p] = value; }
-        public static bool GetHasNavigationBar(BindableObject page) => !(page is Page p) || !s_hasBar.TryGetValue(p, out var v) || v;
+        public static void SetHasNavigationBar(BindableObject page, bool value) { }
         public static void SetHasBackButton(BindableObject page, bool value) { }
 
         void Push(Page page)
@@ -136,11 +132,6 @@ namespace Xamarin.Forms
             page.SendDisappearing();
             CurrentPage.SendAppearing();
             return Task.FromResult(page);
-        }
-
-        public async Task PopToRootAsync()
-        {
-            while (_stack.Count > 1) await PopAsync(false);
         }
 
         public override void SendAppearing() => CurrentPage?.SendAppearing();
