@@ -68,6 +68,19 @@ namespace AlteTix.Tests
         }
 
         [Fact]
+        public void A_billed_orders_detail_popup_offers_no_X()
+        {
+            OpenMyOrders();
+            Assert.True(Orders.Tap(Row("ORD-00001")));
+            Forms.RunUntilIdle();
+            var items = Named<ListView>("mylistview");
+
+            Assert.Equal(2, items.Items.Count);
+            Assert.All(items.Items, i => Assert.False(items.CellOf(i).FindByText<Button>("X").Click()));
+            Assert.Equal(2, Stored("ORD-00001").tblOrderDetails.Count);
+        }
+
+        [Fact]
         public void Reject_asks_first_and_on_Yes_the_order_shows_Rejected()
         {
             OpenMyOrders();
