@@ -40,6 +40,11 @@ namespace Xamarin.Forms
         public double HeightRequest { get; set; } = -1;
         public double WidthRequest { get; set; } = -1;
         public Color BackgroundColor { get; set; } = Color.Default;
+        public double Scale { get; set; } = 1;
+        public double TranslationX { get; set; }
+        public double TranslationY { get; set; }
+        public double Width { get; } = -1; // headless: never laid out
+        public double Height { get; } = -1;
         public ResourceDictionary Resources { get; set; } = new ResourceDictionary();
 
         public IList<Behavior> Behaviors => _behaviors ?? (_behaviors = new BehaviorCollection(this));
@@ -109,6 +114,25 @@ namespace Xamarin.Forms
                 }
             return false;
         }
+
+        // A user's pinch by scale around origin (a fraction of the view's size): the nearest view from here up
+        // that recognizes pinches gets it started, running and completed.
+        public bool Pinch(double scale, Point origin)
+        {
+            if (!CanInteract) return false;
+            for (Element e = this; e != null; e = e.Parent)
+                if (e is View v && v._gestures != null && v._gestures.OfType<PinchGestureRecognizer>().Any())
+                {
+                    Forms.Gesture(() =>
+                    {
+                        foreach (var status in new[] { GestureStatus.Started, GestureStatus.Running, GestureStatus.Completed })
+                            foreach (var p in v._gestures.OfType<PinchGestureRecognizer>().ToList())
+                                p.SendPinchUpdated(v, new PinchGestureUpdatedEventArgs(status, status == GestureStatus.Running ? scale : 1, origin));
+                    });
+                    return true;
+                }
+            return false;
+        }
     }
 
     public interface IGestureRecognizer { }
@@ -121,6 +145,30 @@ namespace Xamarin.Forms
         public object CommandParameter { get; set; }
         public event EventHandler Tapped;
         public void SendTapped(View sender) => Tapped?.Invoke(sender, new TappedEventArgs(CommandParameter));
+    }
+
+    public sealed class PinchGestureRecognizer : GestureRecognizer
+    {
+        public event EventHandler<PinchGestureUpdatedEventArgs> PinchUpdated;
+        public void SendPinchUpdated(View sender, PinchGestureUpdatedEventArgs e) => PinchUpdated?.Invoke(sender, e);
+    }
+
+    public enum GestureStatus { Started, Running, Completed, Canceled }
+
+    // Scale: the change since the last update; ScaleOrigin: where the fingers are, as a fraction of the view's size.
+    public class PinchGestureUpdatedEventArgs : EventArgs
+    {
+        public PinchGestureUpdatedEventArgs(GestureStatus status, double scale, Point origin) { Status = status; Scale = scale; ScaleOrigin = origin; }
+        public GestureStatus Status { get; }
+        public double Scale { get; }
+        public Point ScaleOrigin { get; }
+    }
+
+    public struct Point
+    {
+        public Point(double x, double y) { X = x; Y = y; }
+        public double X { get; set; }
+        public double Y { get; set; }
     }
 
     public class TappedEventArgs : EventArgs

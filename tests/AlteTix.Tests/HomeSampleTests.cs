@@ -169,6 +169,28 @@ namespace AlteTix.Tests
             AssertJpeg500(Shown(Named<Image>("prescImage")));
         }
 
+        [Fact]
+        public void Pinching_the_prescription_photo_zooms_it_on_the_page_and_in_the_zoom_popup()
+        {
+            OpenRequestSample();
+            CrossMedia.Current.CameraPhoto = Photo(300, 900);
+            Forms.AnswerActionSheet = a => "Take from camera";
+            Tap("Upload Prescription");
+            var photo = Named<Image>("prescImage");
+            var centre = new Point(0.5, 0.5);
+
+            Assert.True(photo.Pinch(2.5, centre));
+            Assert.Equal(2.5, photo.Scale);
+            Assert.True(photo.Pinch(0.2, centre));
+            Assert.Equal(1, photo.Scale);
+
+            Assert.True(photo.Tap());
+            Forms.RunUntilIdle();
+            var zoomed = Named<Image>("prescimage");
+            Assert.True(zoomed.Pinch(3, centre));
+            Assert.Equal(3, zoomed.Scale);
+        }
+
         [Theory]
         [InlineData("ab", "F-6", null, "Remarks", "Please enter proper Remarks with minimum 3 characters")]
         [InlineData("Urine", null, null, "Sector", "Please select Sector from list")]
