@@ -334,7 +334,7 @@ namespace AlteTix.Views
 
         private  async void TapGestureRecognizer_Tapped_3(object sender, EventArgs e)
         {
-            
+            await Navigation.PushAsync(new Home());
         }
 
         private  async void TapGestureRecognizer_Tapped_4(object sender, EventArgs e)

@@ -66,6 +66,21 @@ namespace AlteTix.Tests
         }
 
         [Fact]
+        public void Continue_Shopping_on_the_cart_and_on_the_shipping_address_page_opens_Home()
+        {
+            LogIn();
+            AddToCart("Blood Sugar Fasting");
+            Tap("Continue Shopping");
+            Assert.IsType<Home>(Screen);
+
+            AddToCart();
+            Tap("Checkout");
+            Assert.IsType<ShippingAddress>(Screen);
+            Tap("Continue Shopping");
+            Assert.IsType<Home>(Screen);
+        }
+
+        [Fact]
         public void Plus_and_minus_change_qty_and_totals_follow_the_shipping_rule_up_to_1000()
         {
             LogIn();

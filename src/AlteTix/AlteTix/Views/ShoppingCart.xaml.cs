@@ -143,7 +143,7 @@ namespace AlteTix.Views
 
         private void TapGestureRecognizer_Tapped_3(object sender, EventArgs e)
         {
-        
+            Navigation.PushAsync(new Home());
         }
 
         private async void TapGestureRecognizer_Tapped_4(object sender, EventArgs e)
