@@ -17,6 +17,7 @@ namespace AlteTix.Tests
             LogIn();
             Tap("Contact Us");
             Assert.True(StripShown);
+            Assert.False(Screen.FindByText<View>("Pick File").CanInteract);
             Assert.Equal(("Muhammad Ali Raza", "ali.raza@example.pk", "311-1234567"), (Text("firstname"), Text("email"), Text("contact")));
             Type("subject", "Report delay");
             Type("addresslshipping", "My report is late.");
@@ -28,24 +29,6 @@ namespace AlteTix.Tests
             Assert.Equal("Report delay", mail.Subject);
             Assert.Equal("Name: Muhammad Ali Raza\nE-mail: ali.raza@example.pk\nPhone: 311-1234567\n\nMy report is late.", mail.Body);
             Assert.Null(mail.Attachment);
-        }
-
-        [Fact]
-        public void A_photo_picked_from_the_gallery_goes_with_the_message()
-        {
-            var photo = Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME"), "photo.jpg");
-            File.WriteAllBytes(photo, new byte[] { 0xFF, 0xD8, 1, 2, 3, 0xFF, 0xD9 });
-            Plugin.Media.CrossMedia.Current.GalleryPhoto = photo;
-            LogIn();
-            Tap("Contact Us");
-            Tap("Pick File");
-            Assert.True(Named<Entry>("path").IsVisible);
-            Assert.Equal("File Selected", Text("path"));
-            Type("subject", "Prescription");
-            Type("addresslshipping", "Please see the photo.");
-            Tap("Submit");
-
-            Assert.Equal(File.ReadAllBytes(photo), Assert.Single(Server.Store.MailTo(Server.Store.HospitalEmail)).Attachment);
         }
 
         [Fact]
