@@ -102,36 +102,37 @@ namespace Xamarin.Forms
         public LayoutOptions VerticalOptions { get; set; } = LayoutOptions.Fill;
         public IList<IGestureRecognizer> GestureRecognizers => _gestures ?? (_gestures = new ElementCollection<IGestureRecognizer>(this));
 
+        // The nearest view from here up that the user can reach and that has recognizers of this kind, or null.
+        View Recognizing<T>() where T : IGestureRecognizer
+        {
+            if (!CanInteract) return null;
+            for (Element e = this; e != null; e = e.Parent)
+                if (e is View v && v._gestures != null && v._gestures.OfType<T>().Any()) return v;
+            return null;
+        }
+
         // A user's tap: the nearest view from here up that recognizes taps handles it.
         public bool Tap()
         {
-            if (!CanInteract) return false;
-            for (Element e = this; e != null; e = e.Parent)
-                if (e is View v && v._gestures != null && v._gestures.OfType<TapGestureRecognizer>().Any())
-                {
-                    Forms.Gesture(() => { foreach (var t in v._gestures.OfType<TapGestureRecognizer>().ToList()) t.SendTapped(v); });
-                    return true;
-                }
-            return false;
+            var v = Recognizing<TapGestureRecognizer>();
+            if (v == null) return false;
+            Forms.Gesture(() => { foreach (var t in v._gestures.OfType<TapGestureRecognizer>().ToList()) t.SendTapped(v); });
+            return true;
         }
 
         // A user's pinch by scale around origin (a fraction of the view's size): the nearest view from here up
         // that recognizes pinches gets it started, running and completed.
         public bool Pinch(double scale, Point origin)
         {
-            if (!CanInteract) return false;
-            for (Element e = this; e != null; e = e.Parent)
-                if (e is View v && v._gestures != null && v._gestures.OfType<PinchGestureRecognizer>().Any())
-                {
-                    Forms.Gesture(() =>
-                    {
-                        foreach (var status in new[] { GestureStatus.Started, GestureStatus.Running, GestureStatus.Completed })
-                            foreach (var p in v._gestures.OfType<PinchGestureRecognizer>().ToList())
-                                p.SendPinchUpdated(v, new PinchGestureUpdatedEventArgs(status, status == GestureStatus.Running ? scale : 1, origin));
-                    });
-                    return true;
-                }
-            return false;
+            var v = Recognizing<PinchGestureRecognizer>();
+            if (v == null) return false;
+            Forms.Gesture(() =>
+            {
+                foreach (var status in new[] { GestureStatus.Started, GestureStatus.Running, GestureStatus.Completed })
+                    foreach (var p in v._gestures.OfType<PinchGestureRecognizer>().ToList())
+                        p.SendPinchUpdated(v, new PinchGestureUpdatedEventArgs(status, status == GestureStatus.Running ? scale : 1, origin));
+            });
+            return true;
         }
     }
 
@@ -153,7 +154,7 @@ namespace Xamarin.Forms
         public void SendPinchUpdated(View sender, PinchGestureUpdatedEventArgs e) => PinchUpdated?.Invoke(sender, e);
     }
 
-    public enum GestureStatus { Started, Running, Completed, Canceled }
+    public enum GestureStatus { Started, Running, Completed }
 
     // Scale: the change since the last update; ScaleOrigin: where the fingers are, as a fraction of the view's size.
     public class PinchGestureUpdatedEventArgs : EventArgs
@@ -167,8 +168,8 @@ namespace Xamarin.Forms
     public struct Point
     {
         public Point(double x, double y) { X = x; Y = y; }
-        public double X { get; set; }
-        public double Y { get; set; }
+        public double X { get; }
+        public double Y { get; }
     }
 
     public class TappedEventArgs : EventArgs

@@ -17,7 +17,6 @@ namespace AlteTix.Views
 
         void OnPinchUpdated(object sender, PinchGestureUpdatedEventArgs e)
         {
-            if (Content == null) return;
             if (e.Status == GestureStatus.Started)
             {
                 currentScale = Content.Scale;
