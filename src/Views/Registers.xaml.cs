@@ -128,23 +128,32 @@ namespace AlteTix.Views
             {
                 if (!string.IsNullOrEmpty(cnic.Text) && cnic.Text.Length == 15)
                 {
-                    var postData = new List<KeyValuePair<string, string>>();
-                    postData.Add(new KeyValuePair<string, string>("strNIC", cnic.Text));
-                    HttpContent content = new FormUrlEncodedContent(postData);
-                    HttpResponseMessage httpResponse;
-                    string respStr;
-                    HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, Setings.ApiUrl + "/api/MobileValidation");
-                    request.Content = content;
-                    HttpClient client = new HttpClient();
-                    httpResponse = await client.SendAsync(request);
-                    respStr = await httpResponse.Content.ReadAsStringAsync();
-
-
-                    JObject jResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<dynamic>(respStr);
-                    var Message = jResponse.Value<string>("Message");
-                    if (Message == "Validation Successfull")
+                    try
                     {
-                        await DisplayAlert("CNIC", "A patient with same CNIC already registered.", "Ok");
+                        var postData = new List<KeyValuePair<string, string>>();
+                        postData.Add(new KeyValuePair<string, string>("strNIC", cnic.Text));
+                        HttpContent content = new FormUrlEncodedContent(postData);
+                        HttpResponseMessage httpResponse;
+                        string respStr;
+                        HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, Setings.ApiUrl + "/api/MobileValidation");
+                        request.Content = content;
+                        HttpClient client = new HttpClient();
+                        httpResponse = await client.SendAsync(request);
+                        respStr = await httpResponse.Content.ReadAsStringAsync();
+
+
+                        JObject jResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<dynamic>(respStr);
+                        var Message = jResponse.Value<string>("Message");
+                        if (Message == "Validation Successfull")
+                        {
+                            await DisplayAlert("CNIC", "A patient with same CNIC already registered.", "Ok");
+                            return;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        string temp = ex.Message;
+                        await DisplayAlert("Message", "Something went wrong. Please try later", "Ok");
                         return;
                     }
 
@@ -465,6 +474,8 @@ namespace AlteTix.Views
                     HttpContent httpContent = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(mm));
                     httpContent.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
                     var response = await client1.PostAsync(Setings.ApiUrl + "/api/SendVerificationCode", httpContent);
+                    httpResponse.EnsureSuccessStatusCode();
+                    response.EnsureSuccessStatusCode();
                     await DisplayAlert("Verification Code", "A verification code has been sent on your Email and Mobile No", "Ok");
 
                     if (respStr.ToString() == "{\"Message\":\"unsuccessful\",\"username\":null,\"password\":null}")
@@ -482,7 +493,7 @@ namespace AlteTix.Views
                 }
                 finally
                 {
-                    this.btnCode.IsEnabled = false;
+                    this.btnCode.IsEnabled = true;
                     this.activity.IsRunning = false;
                     this.activity.IsVisible = false;
                 }

@@ -106,6 +106,11 @@ namespace AlteTix.Tests
             Tap("Change Password");
             Type("newpassword", "abcd");
             Type("confirmpassword", "abcd");
+            ServerFails(true);
+            Tap("Submit");
+            Assert.Equal("Password not updated", LastAlert.Message);
+            Assert.IsType<ChangePassword>(Nav.CurrentPage);
+            ServerFails(false);
             Tap("Submit");
 
             Assert.Equal("Password updated successfully", LastAlert.Message);
@@ -236,6 +241,10 @@ namespace AlteTix.Tests
         {
             var code = FillRegistration("3740512345671");
             Type("verificationcode", code);
+            ServerFails(true);
+            Register();
+            Assert.Equal("Something went wrong. Please try later", LastAlert.Message);
+            ServerFails(false);
             Register();
 
             Assert.Equal(("CNIC", "A patient with same CNIC already registered."), (LastAlert.Title, LastAlert.Message));
@@ -263,6 +272,10 @@ namespace AlteTix.Tests
             Assert.Equal("Are you sure to get verification code on this 300-1234567", LastAlert.Message);
             Assert.Empty(Server.Store.Outbox);
             Answer(true);
+            ServerFails(true);
+            Tap("Get Code");
+            Assert.Equal("Something went wrong. Please try again", LastAlert.Message);
+            ServerFails(false);
             Tap("Get Code");
             Assert.Equal("A verification code has been sent on your Email and Mobile No", LastAlert.Message);
             Assert.Equal(new[] { "sms", "email" }, Server.Store.Outbox.Select(m => m.Kind));

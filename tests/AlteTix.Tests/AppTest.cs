@@ -69,6 +69,9 @@ namespace AlteTix.Tests
             Forms.RunUntilIdle();
         }
 
+        // While true, the hospital's server answers every request with an error status (404).
+        protected void ServerFails(bool fails) => Setings.ApiUrl = Server.BaseUrl + (fails ? "/down" : "");
+
         protected void Answer(bool accept) => Forms.AnswerAlert = a => accept;
 
         // Logs in through the app: Home (guest) -> a tile that needs login -> MainLogin -> Logins.

@@ -21,6 +21,11 @@ namespace AlteTix.Tests
             Assert.Equal(("Muhammad Ali Raza", "ali.raza@example.pk", "311-1234567"), (Text("firstname"), Text("email"), Text("contact")));
             Type("subject", "Report delay");
             Type("addresslshipping", "My report is late.");
+            ServerFails(true);
+            Tap("Submit");
+            Assert.Equal(("Something went wrong. Please try again", "Send message failed"), (LastAlert.Message, Named<Label>("message").Text));
+            Assert.IsType<ContactUs>(Nav.CurrentPage);
+            ServerFails(false);
             Tap("Submit");
 
             Assert.Equal("Email sent successfully. We will contact you soon.", LastAlert.Message);

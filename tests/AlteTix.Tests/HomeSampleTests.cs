@@ -152,6 +152,22 @@ namespace AlteTix.Tests
         }
 
         [Fact]
+        public void Without_a_GPS_fix_and_with_an_unreadable_gallery_file_the_page_stays_without_position_or_photo()
+        {
+            LogIn();
+            Tap("Request Sample");
+            Assert.IsType<RequestSample>(Nav.CurrentPage);
+            Assert.Empty(Named<Map>("map").Pins);
+
+            CrossMedia.Current.GalleryPhoto = Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME"), "note.jpg");
+            File.WriteAllText(CrossMedia.Current.GalleryPhoto, "not an image");
+            Forms.AnswerActionSheet = a => "Pick From Gallery";
+            Tap("Upload Prescription");
+            Assert.False(Named<Image>("prescImage").IsVisible);
+            Assert.IsType<RequestSample>(Nav.CurrentPage);
+        }
+
+        [Fact]
         public void Camera_denied_says_Denied_and_a_granted_camera_photo_is_shown_as_JPEG()
         {
             OpenRequestSample();

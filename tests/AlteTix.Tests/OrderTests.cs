@@ -133,6 +133,12 @@ namespace AlteTix.Tests
         public void View_Bill_of_a_completed_order_loads_its_bill_PDF()
         {
             OpenMyOrders();
+            ServerFails(true);
+            Click(CellOf("ORD-00001").FindByText<Button>("View Bill"));
+            Assert.Equal("Something went wrong. Please try later", LastAlert.Message);
+            Assert.False(Named<ActivityIndicator>("activity").IsVisible);
+            ServerFails(false);
+            Forms.PressBack();
             Click(CellOf("ORD-00001").FindByText<Button>("View Bill"));
 
             Assert.IsType<ReportViewOPD>(Screen);

@@ -45,6 +45,13 @@ namespace AlteTix.Tests
             foreach (var (row, report) in Rows.Zip(expected))
                 Assert.NotNull(List.CellOf(row).FindByText<Label>(report.OrderDate.ToString("dd/MM/yyyy")));
             var lipid = Row("Lipid Profile");
+            ServerFails(true);
+            Click(List.CellOf(lipid).FindByText<Button>("View"));
+            Assert.Equal("Something went wrong. Please try later", LastAlert.Message);
+            Assert.False(Named<ActivityIndicator>("activity").IsVisible);
+            Assert.Null(Named<SfPdfViewer>("web").DocumentBytes);
+            ServerFails(false);
+            Forms.PressBack();
             Click(List.CellOf(lipid).FindByText<Button>("View"));
 
             var pdf = Screen.Descendants().OfType<SfPdfViewer>().Single().DocumentBytes;

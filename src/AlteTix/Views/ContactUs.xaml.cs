@@ -155,7 +155,7 @@ namespace AlteTix.Views
                     HttpClient httpClient = new HttpClient();
                     HttpContent content = new StringContent(JsonConvert.SerializeObject(mm));
                     content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-                    await httpClient.PostAsync(Helpers.Setings.ApiUrl + "/api/SendEmail", content);
+                    (await httpClient.PostAsync(Helpers.Setings.ApiUrl + "/api/SendEmail", content)).EnsureSuccessStatusCode();
                     await DisplayAlert("Sent", "Email sent successfully. We will contact you soon.", "Ok");
                     await Navigation.PushAsync(new Home());
                 }
@@ -176,7 +176,7 @@ namespace AlteTix.Views
 
         private void email_Unfocused(object sender, FocusEventArgs e)
         {
-            if (Regex.IsMatch(email.Text, EmailPattern, RegexOptions.IgnoreCase))
+            if (Regex.IsMatch(email.Text ?? "", EmailPattern, RegexOptions.IgnoreCase))
             {
                 Console.WriteLine("Email: {0} is valid.", email.Text);
             }

@@ -49,6 +49,9 @@ namespace AlteTix.Views
             catch (Exception ex)
             {
                 string Message = ex.Message;
+                activity.IsRunning = false;
+                activity.IsVisible = false;
+                await DisplayAlert("Message", "Something went wrong. Please try later", "Ok");
             }
         }
         async void Handle_Tapped(object sender,EventArgs e)

@@ -104,6 +104,7 @@ namespace AlteTix.Views
                         var content = new StringContent(JsonConvert.SerializeObject(tbluser));
                         content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
                         var result = await client1.PutAsync(Setings.ApiUrl + "/api/UpdatePassword", content);
+                        result.EnsureSuccessStatusCode();
                         await DisplayAlert("Message", "Password updated successfully", "Ok");
                         await Navigation.PushAsync(new Views.Home());
                     }

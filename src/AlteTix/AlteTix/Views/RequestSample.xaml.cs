@@ -149,42 +149,48 @@ namespace AlteTix.Views
         }
         public async void GetCurrentLocation()// Getting current location
         {
-            var locator = CrossGeolocator.Current;
-            var position = await locator.GetPositionAsync();
-            map.MoveToRegion(
-                 MapSpan.FromCenterAndRadius(
-                 new Position(position.Latitude, position.Longitude),
-                 Distance.FromMeters(50)), true);
-
-            var placemarks = await Geocoding.GetPlacemarksAsync(position.Latitude, position.Longitude);
-
-            var placemark = placemarks?.FirstOrDefault();
-
-
-
-            if (placemark != null)
+            try
             {
-                var geocodeAddress =
-                    $"AdminArea:       {placemark.AdminArea}\n" +
-                    $"CountryCode:     {placemark.CountryCode}\n" +
-                    $"CountryName:     {placemark.CountryName}\n" +
-                    $"FeatureName:     {placemark.FeatureName}\n" +
-                    $"Locality:        {placemark.Locality}\n" +
-                    $"PostalCode:      {placemark.PostalCode}\n" +
-                    $"SubAdminArea:    {placemark.SubAdminArea}\n" +
-                    $"SubLocality:     {placemark.SubLocality}\n" +
-                    $"SubThoroughfare: {placemark.SubThoroughfare}\n" +
-                    $"Thoroughfare:    {placemark.Thoroughfare}\n";
-                Console.WriteLine(geocodeAddress);
+                var locator = CrossGeolocator.Current;
+                var position = await locator.GetPositionAsync();
+                map.MoveToRegion(
+                     MapSpan.FromCenterAndRadius(
+                     new Position(position.Latitude, position.Longitude),
+                     Distance.FromMeters(50)), true);
+
+                var placemarks = await Geocoding.GetPlacemarksAsync(position.Latitude, position.Longitude);
+
+                var placemark = placemarks?.FirstOrDefault();
+
+
+
+                if (placemark != null)
+                {
+                    var geocodeAddress =
+                        $"AdminArea:       {placemark.AdminArea}\n" +
+                        $"CountryCode:     {placemark.CountryCode}\n" +
+                        $"CountryName:     {placemark.CountryName}\n" +
+                        $"FeatureName:     {placemark.FeatureName}\n" +
+                        $"Locality:        {placemark.Locality}\n" +
+                        $"PostalCode:      {placemark.PostalCode}\n" +
+                        $"SubAdminArea:    {placemark.SubAdminArea}\n" +
+                        $"SubLocality:     {placemark.SubLocality}\n" +
+                        $"SubThoroughfare: {placemark.SubThoroughfare}\n" +
+                        $"Thoroughfare:    {placemark.Thoroughfare}\n";
+                    Console.WriteLine(geocodeAddress);
+                }
+
+                _pinT.Label = "";
+                _pinT.Position = new Position(position.Latitude, position.Longitude);
+                Setings.Longitude = position.Longitude.ToString();
+                Setings.Latitude = position.Latitude.ToString();
+
+                await GeocodeAddress(position.Latitude.ToString() + "," + position.Longitude.ToString());
+                map.Pins.Add(_pinT);
             }
-
-            _pinT.Label = "";
-            _pinT.Position = new Position(position.Latitude, position.Longitude);
-            Setings.Longitude = position.Longitude.ToString();
-            Setings.Latitude = position.Latitude.ToString();
-
-            await GeocodeAddress(position.Latitude.ToString() + "," + position.Longitude.ToString());
-            map.Pins.Add(_pinT);
+            catch (Exception)
+            {
+            }
         }
         public async void GetCurrentAddress(String lat, String lon)// Getting current address by latlon
         {
@@ -394,32 +400,39 @@ namespace AlteTix.Views
                         return;
                     }
 
-                    var file1 = await CrossMedia.Current.PickPhotoAsync();
-                    if (file1 == null)
-                        return;
-                    using (var ms1 = new MemoryStream())
+                    try
                     {
-                        file1.GetStream().CopyTo(ms1);
-                        file1.Dispose();
-                        this.contents = ms1.ToArray();
+                        var file1 = await CrossMedia.Current.PickPhotoAsync();
+                        if (file1 == null)
+                            return;
+                        using (var ms1 = new MemoryStream())
+                        {
+                            file1.GetStream().CopyTo(ms1);
+                            file1.Dispose();
+                            this.contents = ms1.ToArray();
 
+                        }
+                        IEditableImage image1 = await CrossImageEdit.Current.CreateImageAsync(contents);
+                        var newWidth1 = 500;
+                        var newHeight1 = 500;
+
+                        image1.Resize(width: newWidth1, height: newHeight1);
+                        image1.Resize(width: newWidth1);
+                        image1.Resize(height: newHeight1);
+                        // After modification you may can convert the image to bytes again if needed
+                        pngBytes = image1.ToJpeg(100);
+                        var stream1 = new MemoryStream(pngBytes);
+                        prescImage.Source = ImageSource.FromStream(() =>
+                        {
+                            return stream1;
+                        });
+
+                        prescImage.IsVisible = true;
                     }
-                    IEditableImage image1 = await CrossImageEdit.Current.CreateImageAsync(contents);
-                    var newWidth1 = 500;
-                    var newHeight1 = 500;
-
-                    image1.Resize(width: newWidth1, height: newHeight1);
-                    image1.Resize(width: newWidth1);
-                    image1.Resize(height: newHeight1);
-                    // After modification you may can convert the image to bytes again if needed
-                    pngBytes = image1.ToJpeg(100);
-                    var stream1 = new MemoryStream(pngBytes);
-                    prescImage.Source = ImageSource.FromStream(() =>
+                    catch (Exception ex)
                     {
-                        return stream1;
-                    });
-
-                    prescImage.IsVisible = true;
+                        var error = ex.Message;
+                    }
 
 
                     break;

@@ -38,8 +38,8 @@ namespace AlteTix.Views
             InitializeComponent();
             BindingContext = new MenuViewModel();
 
-            tmpickerto.Time = DateTime.Now.TimeOfDay.Add(TimeSpan.FromHours(2));
-            tmpickerfrom.Time = DateTime.Now.TimeOfDay.Add(TimeSpan.FromHours(1));
+            tmpickerto.Time = DateTime.Now.AddHours(2).TimeOfDay;
+            tmpickerfrom.Time = DateTime.Now.AddHours(1).TimeOfDay;
 
             (Application.Current.MainPage as NavigationPage).BarBackgroundColor = Color.FromHex("#01afe1");
             (Application.Current.MainPage as NavigationPage).BarTextColor = Color.White;
@@ -55,13 +55,13 @@ namespace AlteTix.Views
             {               
 
                     await DisplayAlert("", "our service timing available from 7:00 AM to 11:00 PM", "ok");
-                    tmpickerfrom.Time = DateTime.Now.TimeOfDay.Add(TimeSpan.FromHours(1));
+                    tmpickerfrom.Time = DateTime.Now.AddHours(1).TimeOfDay;
                     tmpickerfrom.Focus();                
             }
             else if (tmpickerfrom.Time < DateTime.Now.TimeOfDay.Add(TimeSpan.FromHours(1)) || tmpickerfrom.Time == DateTime.Now.TimeOfDay.Add(TimeSpan.FromHours(1)))
             {
                
-                    tmpickerfrom.Time = DateTime.Now.TimeOfDay.Add(TimeSpan.FromHours(1));
+                    tmpickerfrom.Time = DateTime.Now.AddHours(1).TimeOfDay;
                     tmpickerfrom.Focus();               
             }
         }
@@ -71,12 +71,12 @@ namespace AlteTix.Views
             if (tmpickerto.Time < span2 || tmpickerto.Time > span1)
             {              
                 await DisplayAlert("", "our service timing available from 7:00 AM to 11:00 PM", "ok");
-                tmpickerto.Time = DateTime.Now.TimeOfDay.Add(TimeSpan.FromHours(2));
+                tmpickerto.Time = DateTime.Now.AddHours(2).TimeOfDay;
                 tmpickerto.Focus();             
             }
             else if (tmpickerto.Time < DateTime.Now.TimeOfDay.Add(TimeSpan.FromHours(2)) || tmpickerto.Time == DateTime.Now.TimeOfDay.Add(TimeSpan.FromHours(2)))
             {
-                tmpickerto.Time = DateTime.Now.TimeOfDay.Add(TimeSpan.FromHours(2));
+                tmpickerto.Time = DateTime.Now.AddHours(2).TimeOfDay;
          tmpickerto.Focus();
             }
 
