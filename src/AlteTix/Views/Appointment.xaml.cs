@@ -24,9 +24,9 @@ namespace AlteTix.Views
         private async void Handle_Clicked_1(object sender, EventArgs e)
         {
 
-            var year = Convert.ToInt64(Setings.consultantcode);
+            var consultantCode = Convert.ToInt64(Setings.consultantcode);
 
-            await Navigation.PushPopupAsync(new ConsultantTimetable(year));
+            await Navigation.PushPopupAsync(new ConsultantTimetable(consultantCode));
 
         }
         List<procPatientAppointmentAPI_Result> consultantSlots = new List<procPatientAppointmentAPI_Result>();
@@ -67,107 +67,107 @@ namespace AlteTix.Views
                         activity.IsVisible = true;
                         HttpClient client = new HttpClient();
                          consultantSlots = JsonConvert.DeserializeObject<List<procPatientAppointmentAPI_Result>>(await client.GetStringAsync(string.Concat(Setings.ApiUrl + "/api/GetAppointmentSlots/", datetime, "/", consultantcode, "/", userid)));
-                        ObservableCollection<procPatientAppointmentAPI_Result> trends = new ObservableCollection<procPatientAppointmentAPI_Result>(consultantSlots);
-                        if (trends.Count == 0)
+                        ObservableCollection<procPatientAppointmentAPI_Result> slots = new ObservableCollection<procPatientAppointmentAPI_Result>(consultantSlots);
+                        if (slots.Count == 0)
                         {
                             await DisplayAlert("No Slots", "There is no slot available on " + DateTime.Today.ToString("dd-MM-yyyy"), "Ok");
                             consultantSlots.Clear();
-                            foreach (var taskitm in trends)
+                            foreach (var slot in slots)
                             {
-                                var tasklst = new procPatientAppointmentAPI_Result();
-                                tasklst.intPatientAppointmentCode = taskitm.intPatientAppointmentCode;
-                                tasklst.intPatientCode = taskitm.intPatientCode;
-                                tasklst.strName = taskitm.strName;
-                                tasklst.tmAppointmentFrom = taskitm.tmAppointmentFrom.Substring(0, taskitm.tmAppointmentFrom.Length - 3);
-                                if (taskitm.intPatientCode == Convert.ToInt64(Setings.userid))
+                                var slotRow = new procPatientAppointmentAPI_Result();
+                                slotRow.intPatientAppointmentCode = slot.intPatientAppointmentCode;
+                                slotRow.intPatientCode = slot.intPatientCode;
+                                slotRow.strName = slot.strName;
+                                slotRow.tmAppointmentFrom = slot.tmAppointmentFrom.Substring(0, slot.tmAppointmentFrom.Length - 3);
+                                if (slot.intPatientCode == Convert.ToInt64(Setings.userid))
                                 {
-                                    tasklst.visible = "Cancel";
-                                    tasklst.bckgroundcolor = "#ff5252";
+                                    slotRow.visible = "Cancel";
+                                    slotRow.bckgroundcolor = "#ff5252";
                                 }
                                 else
                                 {
-                                    tasklst.visible = "Book";
-                                    tasklst.bckgroundcolor = "#31903d";
+                                    slotRow.visible = "Book";
+                                    slotRow.bckgroundcolor = "#31903d";
                                 }
 
-                                if (taskitm.strName != null)
+                                if (slot.strName != null)
                                 {
-                                    if (taskitm.intPatientCode != Convert.ToInt64(Setings.userid))
+                                    if (slot.intPatientCode != Convert.ToInt64(Setings.userid))
                                     {
-                                        tasklst.enabled = "false";
-                                        tasklst.isvisible = "false";
-                                        tasklst.color = "#D3D3D3";
-                                        tasklst.tmAppointmentFrom = "Not Available";
+                                        slotRow.enabled = "false";
+                                        slotRow.isvisible = "false";
+                                        slotRow.color = "#D3D3D3";
+                                        slotRow.tmAppointmentFrom = "Not Available";
                                     }
                                     else
                                     {
-                                        tasklst.enabled = "true";
-                                        tasklst.isvisible = "true";
-                                        tasklst.color = "White";
+                                        slotRow.enabled = "true";
+                                        slotRow.isvisible = "true";
+                                        slotRow.color = "White";
                                     }
                                 }
                                 else
                                 {
-                                    tasklst.enabled = "true";
-                                    tasklst.isvisible = "true";
-                                    tasklst.color = "White";
+                                    slotRow.enabled = "true";
+                                    slotRow.isvisible = "true";
+                                    slotRow.color = "White";
                                 }
 
 
-                                consultantSlots.Add(tasklst);
+                                consultantSlots.Add(slotRow);
 
                             }
                             MyListView.ItemsSource = consultantSlots;
-                            MyListView.HeightRequest = (trends.Count * 100 / 1);
+                            MyListView.HeightRequest = (slots.Count * 100 / 1);
                         }
                         else
                         {
                             consultantSlots.Clear();
-                            foreach (var taskitm in trends)
+                            foreach (var slot in slots)
                             {
-                                var tasklst = new procPatientAppointmentAPI_Result();
-                                tasklst.intPatientAppointmentCode = taskitm.intPatientAppointmentCode;
-                                tasklst.intPatientCode = taskitm.intPatientCode;
-                                tasklst.strName = taskitm.strName;
-                                tasklst.tmAppointmentFrom = taskitm.tmAppointmentFrom.Substring(0, taskitm.tmAppointmentFrom.Length - 3);
-                                if (taskitm.intPatientCode == Convert.ToInt64(Setings.userid))
+                                var slotRow = new procPatientAppointmentAPI_Result();
+                                slotRow.intPatientAppointmentCode = slot.intPatientAppointmentCode;
+                                slotRow.intPatientCode = slot.intPatientCode;
+                                slotRow.strName = slot.strName;
+                                slotRow.tmAppointmentFrom = slot.tmAppointmentFrom.Substring(0, slot.tmAppointmentFrom.Length - 3);
+                                if (slot.intPatientCode == Convert.ToInt64(Setings.userid))
                                 {
-                                    tasklst.visible = "Cancel";
-                                    tasklst.bckgroundcolor = "#ff5252";
+                                    slotRow.visible = "Cancel";
+                                    slotRow.bckgroundcolor = "#ff5252";
                                 }
                                 else
                                 {
-                                    tasklst.visible = "Book";
-                                    tasklst.bckgroundcolor = "#31903d";
+                                    slotRow.visible = "Book";
+                                    slotRow.bckgroundcolor = "#31903d";
                                 }
 
-                                if (taskitm.strName != null)
+                                if (slot.strName != null)
                                 {
-                                    if (taskitm.intPatientCode != Convert.ToInt64(Setings.userid))
+                                    if (slot.intPatientCode != Convert.ToInt64(Setings.userid))
                                     {
-                                        tasklst.enabled = "false";
-                                        tasklst.isvisible = "false";
-                                        tasklst.color = "#D3D3D3";
-                                        tasklst.tmAppointmentFrom = "Not Available";
+                                        slotRow.enabled = "false";
+                                        slotRow.isvisible = "false";
+                                        slotRow.color = "#D3D3D3";
+                                        slotRow.tmAppointmentFrom = "Not Available";
                                     }
                                     else
                                     {
-                                        tasklst.enabled = "true";
-                                        tasklst.isvisible = "true";
-                                        tasklst.color = "White";
+                                        slotRow.enabled = "true";
+                                        slotRow.isvisible = "true";
+                                        slotRow.color = "White";
                                     }
                                 }
                                 else
                                 {
-                                    tasklst.enabled = "true";
-                                    tasklst.isvisible = "true";
-                                    tasklst.color = "White";
+                                    slotRow.enabled = "true";
+                                    slotRow.isvisible = "true";
+                                    slotRow.color = "White";
                                 }
-                                consultantSlots.Add(tasklst);
+                                consultantSlots.Add(slotRow);
 
                             }
                             MyListView.ItemsSource = consultantSlots;
-                            MyListView.HeightRequest = (trends.Count * 100 / 1);
+                            MyListView.HeightRequest = (slots.Count * 100 / 1);
                         }
                     }
                     catch (Exception ex)
@@ -210,7 +210,7 @@ namespace AlteTix.Views
                             {
                                 activity.IsRunning = true;
                                 activity.IsVisible = true;
-                                var addnewTask = new tblPatientAppointment()
+                                var cancelledAppointment = new tblPatientAppointment()
                                 {
                                     intPatientCode = null,
                                     strName = null,
@@ -224,7 +224,7 @@ namespace AlteTix.Views
                                     intPatientAppointmentCode = itemm.intPatientAppointmentCode,
                                 };
                                 HttpClient client = new HttpClient();
-                                var content = new StringContent(JsonConvert.SerializeObject(addnewTask));
+                                var content = new StringContent(JsonConvert.SerializeObject(cancelledAppointment));
                                 content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                                 var response = await client.PutAsync(Setings.ApiUrl + "/api/UpdatePatientAppointment", content);
                                 if (response.IsSuccessStatusCode == true)
@@ -316,59 +316,59 @@ namespace AlteTix.Views
                         HttpClient client = new HttpClient();
                         var stringTask = await client.GetStringAsync(string.Concat(Setings.ApiUrl + "/api/GetAppointmentSlots/", appointmentDate.SelectedDate.ToString("yyyy-MM-dd"),"/", Setings.consultantcode, "/", Setings.userid));
                         consultantSlots = JsonConvert.DeserializeObject<List<procPatientAppointmentAPI_Result>>(stringTask);
-                        ObservableCollection<procPatientAppointmentAPI_Result> trends = new ObservableCollection<procPatientAppointmentAPI_Result>(consultantSlots);
-                        if (trends.Count == 0)
+                        ObservableCollection<procPatientAppointmentAPI_Result> slots = new ObservableCollection<procPatientAppointmentAPI_Result>(consultantSlots);
+                        if (slots.Count == 0)
                         {
 
                             await DisplayAlert("No Slots", "There is no slot available on " + appointmentDate.SelectedDate.ToString("dd-MM-yyyy"), "Ok");
                             consultantSlots.Clear();
-                            foreach (var taskitm in trends)
+                            foreach (var slot in slots)
                             {
-                                var tasklst = new procPatientAppointmentAPI_Result();
-                                tasklst.intPatientAppointmentCode = taskitm.intPatientAppointmentCode;
-                                tasklst.intPatientCode = taskitm.intPatientCode;
-                                tasklst.strName = taskitm.strName;
-                                tasklst.tmAppointmentFrom = taskitm.tmAppointmentFrom.Substring(0, taskitm.tmAppointmentFrom.Length - 3);
-                                if (taskitm.intPatientCode == Convert.ToInt64(Setings.userid))
+                                var slotRow = new procPatientAppointmentAPI_Result();
+                                slotRow.intPatientAppointmentCode = slot.intPatientAppointmentCode;
+                                slotRow.intPatientCode = slot.intPatientCode;
+                                slotRow.strName = slot.strName;
+                                slotRow.tmAppointmentFrom = slot.tmAppointmentFrom.Substring(0, slot.tmAppointmentFrom.Length - 3);
+                                if (slot.intPatientCode == Convert.ToInt64(Setings.userid))
                                 {
-                                    tasklst.visible = "Cancel";
-                                    tasklst.bckgroundcolor = "#ff5252";
+                                    slotRow.visible = "Cancel";
+                                    slotRow.bckgroundcolor = "#ff5252";
                                 }
                                 else
                                 {
-                                    tasklst.visible = "Book";
-                                    tasklst.bckgroundcolor = "#31903d";
+                                    slotRow.visible = "Book";
+                                    slotRow.bckgroundcolor = "#31903d";
                                 }
 
-                                if (taskitm.strName != null)
+                                if (slot.strName != null)
                                 {
-                                    if (taskitm.intPatientCode != Convert.ToInt64(Setings.userid))
+                                    if (slot.intPatientCode != Convert.ToInt64(Setings.userid))
                                     {
-                                        tasklst.enabled = "false";
-                                        tasklst.isvisible = "false";
-                                        tasklst.color = "#D3D3D3";
-                                        tasklst.tmAppointmentFrom = "Not Available";
+                                        slotRow.enabled = "false";
+                                        slotRow.isvisible = "false";
+                                        slotRow.color = "#D3D3D3";
+                                        slotRow.tmAppointmentFrom = "Not Available";
                                     }
                                     else
                                     {
-                                        tasklst.enabled = "true";
-                                        tasklst.isvisible = "true";
-                                        tasklst.color = "White";
+                                        slotRow.enabled = "true";
+                                        slotRow.isvisible = "true";
+                                        slotRow.color = "White";
                                     }
                                 }
                                 else
                                 {
-                                    tasklst.enabled = "true";
-                                    tasklst.isvisible = "true";
-                                    tasklst.color = "White";
+                                    slotRow.enabled = "true";
+                                    slotRow.isvisible = "true";
+                                    slotRow.color = "White";
                                 }
 
 
-                                consultantSlots.Add(tasklst);
+                                consultantSlots.Add(slotRow);
 
                             }
                             MyListView.ItemsSource = consultantSlots;
-                            MyListView.HeightRequest = (trends.Count * 100 / 1);
+                            MyListView.HeightRequest = (slots.Count * 100 / 1);
                             selecteddate.Text = appointmentDate.SelectedDate.ToString("dd-MMMM-yyyy");
                             activity.IsRunning = false;
                             activity.IsVisible = false;
@@ -376,51 +376,51 @@ namespace AlteTix.Views
                         else
                         {
                             consultantSlots.Clear();
-                            foreach (var taskitm in trends)
+                            foreach (var slot in slots)
                             {
-                                var tasklst = new procPatientAppointmentAPI_Result();
-                                tasklst.intPatientAppointmentCode = taskitm.intPatientAppointmentCode;
-                                tasklst.intPatientCode = taskitm.intPatientCode;
-                                tasklst.strName = taskitm.strName;
-                                tasklst.tmAppointmentFrom = taskitm.tmAppointmentFrom.Substring(0, taskitm.tmAppointmentFrom.Length - 3);
-                                if (taskitm.intPatientCode == Convert.ToInt64(Setings.userid))
+                                var slotRow = new procPatientAppointmentAPI_Result();
+                                slotRow.intPatientAppointmentCode = slot.intPatientAppointmentCode;
+                                slotRow.intPatientCode = slot.intPatientCode;
+                                slotRow.strName = slot.strName;
+                                slotRow.tmAppointmentFrom = slot.tmAppointmentFrom.Substring(0, slot.tmAppointmentFrom.Length - 3);
+                                if (slot.intPatientCode == Convert.ToInt64(Setings.userid))
                                 {
-                                    tasklst.visible = "Cancel";
-                                    tasklst.bckgroundcolor = "#ff5252";
+                                    slotRow.visible = "Cancel";
+                                    slotRow.bckgroundcolor = "#ff5252";
                                 }
                                 else
                                 {
-                                    tasklst.visible = "Book";
-                                    tasklst.bckgroundcolor = "#31903d";
+                                    slotRow.visible = "Book";
+                                    slotRow.bckgroundcolor = "#31903d";
                                 }
 
-                                if (taskitm.strName != null)
+                                if (slot.strName != null)
                                 {
-                                    if (taskitm.intPatientCode != Convert.ToInt64(Setings.userid))
+                                    if (slot.intPatientCode != Convert.ToInt64(Setings.userid))
                                     {
-                                        tasklst.enabled = "false";
-                                        tasklst.isvisible = "false";
-                                        tasklst.color = "#D3D3D3";
-                                        tasklst.tmAppointmentFrom = "Not Available";
+                                        slotRow.enabled = "false";
+                                        slotRow.isvisible = "false";
+                                        slotRow.color = "#D3D3D3";
+                                        slotRow.tmAppointmentFrom = "Not Available";
                                     }
                                     else
                                     {
-                                        tasklst.enabled = "true";
-                                        tasklst.isvisible = "true";
-                                        tasklst.color = "White";
+                                        slotRow.enabled = "true";
+                                        slotRow.isvisible = "true";
+                                        slotRow.color = "White";
                                     }
                                 }
                                 else
                                 {
-                                    tasklst.enabled = "true";
-                                    tasklst.isvisible = "true";
-                                    tasklst.color = "White";
+                                    slotRow.enabled = "true";
+                                    slotRow.isvisible = "true";
+                                    slotRow.color = "White";
                                 }
-                                consultantSlots.Add(tasklst);
+                                consultantSlots.Add(slotRow);
 
                             }
                             MyListView.ItemsSource = consultantSlots;
-                            MyListView.HeightRequest = (trends.Count * 100 / 1);
+                            MyListView.HeightRequest = (slots.Count * 100 / 1);
                             
                             
                             selecteddate.Text = appointmentDate.SelectedDate.ToString("dd-MMMM-yyyy");
@@ -500,7 +500,7 @@ namespace AlteTix.Views
                             {
                                 activity.IsRunning = true;
                                 activity.IsVisible = true;
-                                var addnewTask = new tblPatientAppointment()
+                                var cancelledAppointment = new tblPatientAppointment()
                                 {
                                     intPatientCode = null,
                                     strName = null,
@@ -514,7 +514,7 @@ namespace AlteTix.Views
                                     intPatientAppointmentCode = itemm.intPatientAppointmentCode,
                                 };
                                 HttpClient client = new HttpClient();
-                                var content = new StringContent(JsonConvert.SerializeObject(addnewTask));
+                                var content = new StringContent(JsonConvert.SerializeObject(cancelledAppointment));
                                 content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                                 var response = await client.PutAsync(Setings.ApiUrl + "/api/UpdatePatientAppointment", content);
                                 if (response.IsSuccessStatusCode == true)

@@ -32,20 +32,20 @@ namespace AlteTix.Views
                submit.IsEnabled = false;
 					activity.IsVisible = true;
 					activity.IsRunning = true;
-					tblPatientAppointment vv = new tblPatientAppointment();
-					vv.intPatientCode =Convert.ToInt64(Setings.userid);
-					vv.strName = Setings.DisplayName;
-					vv.strMobileNo =  Setings.Mobile;
-					vv.strDetail = Detail.Text;
-					vv.bolIsConfirmed = false;
-					vv.dtmAppointed = DateTime.Now;
-					vv.dtmCreated = DateTime.Now;
-					vv.intCompanyCode = 1;
-					vv.intAppointedByCode = 696;
-					vv.intPatientAppointmentCode = Convert.ToInt64(Setings.AppointmentCode);
+					tblPatientAppointment appointment = new tblPatientAppointment();
+					appointment.intPatientCode =Convert.ToInt64(Setings.userid);
+					appointment.strName = Setings.DisplayName;
+					appointment.strMobileNo =  Setings.Mobile;
+					appointment.strDetail = Detail.Text;
+					appointment.bolIsConfirmed = false;
+					appointment.dtmAppointed = DateTime.Now;
+					appointment.dtmCreated = DateTime.Now;
+					appointment.intCompanyCode = 1;
+					appointment.intAppointedByCode = 696;
+					appointment.intPatientAppointmentCode = Convert.ToInt64(Setings.AppointmentCode);
 
 					HttpClient client = new HttpClient();
-					HttpContent cont = new StringContent(JsonConvert.SerializeObject(vv), System.Text.Encoding.UTF8, "application/json");
+					HttpContent cont = new StringContent(JsonConvert.SerializeObject(appointment), System.Text.Encoding.UTF8, "application/json");
 					cont.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                		var r = await client.PutAsync(Setings.ApiUrl + "/api/UpdatePatientAppointment", cont);
 					if(r.IsSuccessStatusCode){

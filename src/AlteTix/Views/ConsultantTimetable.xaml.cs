@@ -50,8 +50,8 @@ namespace AlteTix.Views
                         var consultantTimeTableList = new List<procGetConsultantTimetableAPI_Result>(consultantTimeTable);
 
                         var grouped = from obj in consultantTimeTableList
-                                      group obj by obj.strDay into heroGroup
-                                      select new Grouping<string, procGetConsultantTimetableAPI_Result>(heroGroup.Key, heroGroup);
+                                      group obj by obj.strDay into dayGroup
+                                      select new Grouping<string, procGetConsultantTimetableAPI_Result>(dayGroup.Key, dayGroup);
 
                         foreach (var item in grouped)
                             Items.Add(item);

@@ -46,7 +46,7 @@ namespace AlteTix.Views
 
         private Regex r = new Regex("^[a-zA-Z ]*$");
 
-        private EmailModel mm = new EmailModel();
+        private EmailModel emailModel = new EmailModel();
 
         public ContactUs()
         {
@@ -90,9 +90,8 @@ namespace AlteTix.Views
                 path.Text = "File Selected";
                 path.IsVisible = true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                _ = ex.Message;
                 await Navigation.PushAsync(new ContactUs());
             }
         }
@@ -103,10 +102,6 @@ namespace AlteTix.Views
             if (regex.IsMatch(firstname.Text))
             {
                 Console.WriteLine("firsname: {0} is valid.");
-                if (firstname.Text.Length >= 3)
-                {
-                    _ = firstname.Text.Length;
-                }
             }
         }
 
@@ -146,22 +141,21 @@ namespace AlteTix.Views
                     activity.IsRunning = true;
                     message.Text = "Sending message, please wait ...";
                     message.TextColor = Color.Red;
-                    mm.email = email.Text;
-                    mm.message = addresslshipping.Text;
-                    mm.name = firstname.Text;
-                    mm.path = imageByteArray;
-                    mm.phoneno = contact.Text;
-                    mm.subject = subject.Text;
+                    emailModel.email = email.Text;
+                    emailModel.message = addresslshipping.Text;
+                    emailModel.name = firstname.Text;
+                    emailModel.path = imageByteArray;
+                    emailModel.phoneno = contact.Text;
+                    emailModel.subject = subject.Text;
                     HttpClient httpClient = new HttpClient();
-                    HttpContent content = new StringContent(JsonConvert.SerializeObject(mm));
+                    HttpContent content = new StringContent(JsonConvert.SerializeObject(emailModel));
                     content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                     (await httpClient.PostAsync(Helpers.Setings.ApiUrl + "/api/SendEmail", content)).EnsureSuccessStatusCode();
                     await DisplayAlert("Sent", "Email sent successfully. We will contact you soon.", "Ok");
                     await Navigation.PushAsync(new Home());
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    _ = ex;
                     await DisplayAlert("Alert", "Something went wrong. Please try again", "Ok");
                     message.Text = "Send message failed";
                 }
@@ -188,7 +182,6 @@ namespace AlteTix.Views
 
         private void contact_TextChanged(object sender, TextChangedEventArgs e)
         {
-            _ = contact.Text.Length;
         }
     }
 }

@@ -64,10 +64,10 @@ namespace AlteTix.Views
 						activity.IsVisible = true;
 						activity.IsRunning = true;
 						HttpClient httpClient = new HttpClient();
-						var responsePreference = await httpClient.GetStringAsync(Helpers.Setings.ApiUrl + "/api/GetConsultants");
-						consultantList = JsonConvert.DeserializeObject<List<procConsultantListForMobileAPI_Result>>(responsePreference);
-						var someList = new System.Collections.ObjectModel.ObservableCollection<procConsultantListForMobileAPI_Result>(consultantList);
-						MyListView.ItemsSource = someList.OrderBy(x => x.strFullName).ToList();
+						var responseConsultants = await httpClient.GetStringAsync(Helpers.Setings.ApiUrl + "/api/GetConsultants");
+						consultantList = JsonConvert.DeserializeObject<List<procConsultantListForMobileAPI_Result>>(responseConsultants);
+						var consultants = new System.Collections.ObjectModel.ObservableCollection<procConsultantListForMobileAPI_Result>(consultantList);
+						MyListView.ItemsSource = consultants.OrderBy(x => x.strFullName).ToList();
 					}
 					catch (Exception ex)
 					{
@@ -108,15 +108,14 @@ namespace AlteTix.Views
 
         private async void Handle_ItemTapped_1(object sender, ItemTappedEventArgs e)
         {
-			var val = false;
-			var list = (procConsultantListForMobileAPI_Result)e.Item;
-			if (list.bolIsAppointmentRequired == val)
+			var consultant = (procConsultantListForMobileAPI_Result)e.Item;
+			if (consultant.bolIsAppointmentRequired == false)
 			{
 				await DisplayAlert("Alert", "This consultant serves first come first serve basis. Please contact 012-3456789", "Ok");
 			}
             else
             {				
-				await Navigation.PushAsync(new Appointment(list.intConsultantCode, list.strFullName, list.strQualification, list.strSpecialityName, list.vbrPicutre));
+				await Navigation.PushAsync(new Appointment(consultant.intConsultantCode, consultant.strFullName, consultant.strQualification, consultant.strSpecialityName, consultant.vbrPicutre));
             }			
         }
     }

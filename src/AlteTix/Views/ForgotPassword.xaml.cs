@@ -31,7 +31,7 @@ namespace AlteTix.Views
 
                 var replyString = await postdata.Content.ReadAsStringAsync();
 
-                if (replyString.ToString() != "{\"Message\":\"unsuccessful\",\"username\":null,\"password\":null}")
+                if (replyString != "{\"Message\":\"unsuccessful\",\"username\":null,\"password\":null}")
                 {
 
                     await DisplayAlert("Password Recovered", "We have sent you an sms with new password", "Ok");

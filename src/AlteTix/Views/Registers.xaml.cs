@@ -20,7 +20,7 @@ namespace AlteTix.Views
         List<tblCity> cities = new List<tblCity>();
         string EmailPattern = @"\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*";
         Regex r = new Regex("^[a-zA-Z ]*$");
-        EmailModel mm = new EmailModel();
+        EmailModel emailModel = new EmailModel();
 
         public Registers()
         {
@@ -469,16 +469,16 @@ namespace AlteTix.Views
                     httpResponse = await client.SendAsync(request);
                     respStr = await httpResponse.Content.ReadAsStringAsync();
                     HttpClient client1 = new HttpClient();
-                    mm.Code = Setings.RandomNumber.ToString();
-                    mm.email = email.Text;
-                    HttpContent httpContent = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(mm));
+                    emailModel.Code = Setings.RandomNumber.ToString();
+                    emailModel.email = email.Text;
+                    HttpContent httpContent = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(emailModel));
                     httpContent.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
                     var response = await client1.PostAsync(Setings.ApiUrl + "/api/SendVerificationCode", httpContent);
                     httpResponse.EnsureSuccessStatusCode();
                     response.EnsureSuccessStatusCode();
                     await DisplayAlert("Verification Code", "A verification code has been sent on your Email and Mobile No", "Ok");
 
-                    if (respStr.ToString() == "{\"Message\":\"unsuccessful\",\"username\":null,\"password\":null}")
+                    if (respStr == "{\"Message\":\"unsuccessful\",\"username\":null,\"password\":null}")
                     {
                         await DisplayAlert("Not Found", "Please provide full phone number", "Ok");
                     }
@@ -655,7 +655,7 @@ namespace AlteTix.Views
         }
         async void Handle_ItemTapped(object sender, Xamarin.Forms.ItemTappedEventArgs e)
         {
-            var myThinging = (tblCity)e.Item;
+            var selectedCity = (tblCity)e.Item;
             try
             {
                 if (CrossConnectivity.Current.IsConnected)
@@ -663,11 +663,11 @@ namespace AlteTix.Views
                     try
                     {
                         HttpClient client = new HttpClient();
-                        var jsonModel = await client.GetStringAsync(Setings.ApiUrl + "/api/GetCityCode/" + myThinging.strName);
+                        var jsonModel = await client.GetStringAsync(Setings.ApiUrl + "/api/GetCityCode/" + selectedCity.strName);
                         var details = Newtonsoft.Json.JsonConvert.DeserializeObject<tblCity>(jsonModel);
                         Setings.citycode = details.intCityCode;
                         Setings.provincecode = details.intProvinceCode;
-                        citytext.Text = myThinging.strName;
+                        citytext.Text = selectedCity.strName;
                         citystack.IsVisible = false;
                         citylabel.IsVisible = true;
                         citytext.IsEnabled = true;
@@ -756,16 +756,16 @@ namespace AlteTix.Views
         }
         async void verificationcode_TextChanged(System.Object sender, Xamarin.Forms.TextChangedEventArgs e)
         {
-            var mobilelenght = verificationcode.Text.Length;
-            if (mobilelenght >= 4)
+            var codeLength = verificationcode.Text.Length;
+            if (codeLength >= 4)
             {
                 var codematched = verificationcode.Text == Setings.RandomNumber.ToString();
             }
         }
         async void cnic_TextChanged(System.Object sender, Xamarin.Forms.TextChangedEventArgs e)
         {
-            var mobilelenght = cnic.Text.Length;
-            if (mobilelenght >= 15)
+            var cnicLength = cnic.Text.Length;
+            if (cnicLength >= 15)
             {
                 try
                 {

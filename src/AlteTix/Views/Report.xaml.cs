@@ -71,26 +71,26 @@ namespace AlteTix.Views
                         reports.Clear();
                         foreach (var s in reports1)
                         {
-                            procPatientOrderForMobileAPI_Result sessions = new procPatientOrderForMobileAPI_Result();
-                            sessions.intReportTypeCode = s.intReportTypeCode;
-                            sessions.intPatientOrderDetailCode = s.intPatientOrderDetailCode;
-                            sessions.OrderDate = s.OrderDate;
-                            sessions.Status = s.Status;
-                            sessions.Test = s.Test;
+                            procPatientOrderForMobileAPI_Result report = new procPatientOrderForMobileAPI_Result();
+                            report.intReportTypeCode = s.intReportTypeCode;
+                            report.intPatientOrderDetailCode = s.intPatientOrderDetailCode;
+                            report.OrderDate = s.OrderDate;
+                            report.Status = s.Status;
+                            report.Test = s.Test;
                             if (s.Status == "ReportReady")
                             {
-                                sessions.enabled = "true";
-                                sessions.Visible = "true";
-                                sessions.color = "White";
+                                report.enabled = "true";
+                                report.Visible = "true";
+                                report.color = "White";
                             }
                             else
                             {
-                                sessions.enabled = "false";
-                                sessions.Visible = "false";
-                                sessions.color = "#D3D3D3";
+                                report.enabled = "false";
+                                report.Visible = "false";
+                                report.color = "#D3D3D3";
                             }
                             
-                            reports.Add(sessions);
+                            reports.Add(report);
                         }
                         MyListView.ItemsSource = reports;
                     }

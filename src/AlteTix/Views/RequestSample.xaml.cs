@@ -37,9 +37,9 @@ namespace AlteTix.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RequestSample : ContentPage
     {
-        byte[] pngBytes;
+        byte[] jpegBytes;
         byte[] contents;
-        List<tblSector> consultantSlots = new List<tblSector>();
+        List<tblSector> sectors = new List<tblSector>();
         readonly Pin _pinT = new Pin();
         tblUserRequestOrder reqorder = new tblUserRequestOrder();
         public RequestSample(string lat, string lon, string address)
@@ -52,7 +52,7 @@ namespace AlteTix.Views
             map.CameraChanged += (object sender, CameraChangedEventArgs args) =>
             {
                 var position = args.Position;
-                _pinT.Position = new Position(Convert.ToDouble(position.Target.Latitude), Convert.ToDouble(position.Target.Longitude));
+                _pinT.Position = new Position(position.Target.Latitude, position.Target.Longitude);
 
                 GetCurrentAddress(position.Target.Latitude.ToString(), position.Target.Longitude.ToString());
 
@@ -71,7 +71,7 @@ namespace AlteTix.Views
             map.CameraChanged += (object sender, CameraChangedEventArgs args) =>
             {
                 var position = args.Position;
-                _pinT.Position = new Position(Convert.ToDouble(position.Target.Latitude), Convert.ToDouble(position.Target.Longitude));
+                _pinT.Position = new Position(position.Target.Latitude, position.Target.Longitude);
                 
                 GetCurrentAddress(position.Target.Latitude.ToString(), position.Target.Longitude.ToString());
                 
@@ -142,8 +142,8 @@ namespace AlteTix.Views
                    Distance.FromMeters(50)), true);
             _pinT.Label = "";
             _pinT.Position = new Position(Convert.ToDouble(lat), Convert.ToDouble(lng));
-            Setings.Longitude = lng.ToString();
-            Setings.Latitude = lat.ToString();
+            Setings.Longitude = lng;
+            Setings.Latitude = lat;
             Addresstext.Text = address;
             map.Pins.Add(_pinT);
         }
@@ -200,8 +200,8 @@ namespace AlteTix.Views
                 activity.IsVisible = true;
                 activity.IsRunning = true;
                 var placemarks = await Geocoding.GetPlacemarksAsync(Convert.ToDouble(lat), Convert.ToDouble(lon));
-                Setings.Longitude = lon.ToString();
-                Setings.Latitude = lat.ToString();
+                Setings.Longitude = lon;
+                Setings.Latitude = lat;
 
                 var placemark = placemarks?.FirstOrDefault();
 
@@ -240,7 +240,7 @@ namespace AlteTix.Views
         }
         void Handle_Tapped1(object sender, EventArgs e)//clicking on the image for zooming it
         {
-            Navigation.PushAsync(new ImageZoomPopup(pngBytes));
+            Navigation.PushAsync(new ImageZoomPopup(jpegBytes));
         }
         private void focus_search(object sender, FocusEventArgs e)//clicking on the searchbar to move to placesearch page
         {
@@ -256,17 +256,17 @@ namespace AlteTix.Views
                     activity.IsRunning = true;
                     activity.IsVisible = true;
                     var responseContent = await new HttpClient().GetStringAsync(Setings.ApiUrl + "/api/GetSectors/");
-                    consultantSlots = JsonConvert.DeserializeObject<List<tblSector>>(responseContent);
-                    var collection = new ObservableCollection<tblSector>(consultantSlots);
-                    consultantSlots.Clear();
+                    sectors = JsonConvert.DeserializeObject<List<tblSector>>(responseContent);
+                    var collection = new ObservableCollection<tblSector>(sectors);
+                    sectors.Clear();
                     foreach (var item in collection)
                     {
                         tblSector sector = new tblSector();
                         sector.intSectorCode = item.intSectorCode;
                         sector.strName = item.strName;
-                        consultantSlots.Add(sector);
+                        sectors.Add(sector);
                     }
-                    sector.ItemsSource = consultantSlots;
+                    sector.ItemsSource = sectors;
 
                 }
                 catch (Exception ex)
@@ -363,9 +363,9 @@ namespace AlteTix.Views
                             image.Resize(width: newWidth);
                             image.Resize(height: newHeight);
                             // After modification you may can convert the image to bytes again if needed
-                            pngBytes = image.ToJpeg(100);
+                            jpegBytes = image.ToJpeg(100);
 
-                            var stream = new MemoryStream(pngBytes);
+                            var stream = new MemoryStream(jpegBytes);
                             prescImage.Source = ImageSource.FromStream(() =>
                             {
                                 return stream;
@@ -420,8 +420,8 @@ namespace AlteTix.Views
                         image1.Resize(width: newWidth1);
                         image1.Resize(height: newHeight1);
                         // After modification you may can convert the image to bytes again if needed
-                        pngBytes = image1.ToJpeg(100);
-                        var stream1 = new MemoryStream(pngBytes);
+                        jpegBytes = image1.ToJpeg(100);
+                        var stream1 = new MemoryStream(jpegBytes);
                         prescImage.Source = ImageSource.FromStream(() =>
                         {
                             return stream1;
@@ -468,7 +468,7 @@ namespace AlteTix.Views
                         activity.IsRunning = true;
                         reqorder.strRemarks = Remarkstext.Text;
 
-                        reqorder.vbrPrescription = pngBytes;
+                        reqorder.vbrPrescription = jpegBytes;
                         reqorder.strAddress = sectortext.Text + ", Street No - " + streettext.Text + " Block No - " + blocktext.Text + ", " + Addresstext.Text;
                         reqorder.intPatientCode = Convert.ToInt32(Setings.userid);
                         reqorder.strMrNo = Setings.mrno;

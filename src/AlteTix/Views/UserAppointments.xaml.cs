@@ -101,20 +101,20 @@ namespace AlteTix.Views
 
                         var response = await client.GetStringAsync(uri);
                         userAppointments = Newtonsoft.Json.JsonConvert.DeserializeObject<List<procGetPatientAppointmentsAPI_Result>>(response);
-                        var staff = new ObservableCollection<procGetPatientAppointmentsAPI_Result>(userAppointments);
+                        var appointments = new ObservableCollection<procGetPatientAppointmentsAPI_Result>(userAppointments);
                         userAppointments.Clear();
-                        foreach (var item in staff)
+                        foreach (var item in appointments)
                         {
-                            var menu = new procGetPatientAppointmentsAPI_Result();
-                            menu.tmAppointmentFrom = item.tmAppointmentFrom;
-                            menu.strDetail = item.strDetail;
-                            menu.dtAppointment = item.dtAppointment;
-                            menu.strDisplayName = item.strDisplayName;
+                            var appointment = new procGetPatientAppointmentsAPI_Result();
+                            appointment.tmAppointmentFrom = item.tmAppointmentFrom;
+                            appointment.strDetail = item.strDetail;
+                            appointment.dtAppointment = item.dtAppointment;
+                            appointment.strDisplayName = item.strDisplayName;
 
-                            userAppointments.Add(menu);
+                            userAppointments.Add(appointment);
                         }
                         MyListView.ItemsSource = userAppointments;
-                        if (staff.Count == 0)
+                        if (appointments.Count == 0)
                         {
                             lblmsg.IsVisible = true;
                             MyListView.IsVisible = false;

@@ -13,13 +13,13 @@ namespace AlteTix.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class UserOrderDetailPopup : Rg.Plugins.Popup.Pages.PopupPage
     {
-        private int idd;
+        private int orderId;
         private long? _opdbillcode;
-        List<tblOrderDetail> consultantSlots = new List<tblOrderDetail>();
+        List<tblOrderDetail> orderDetails = new List<tblOrderDetail>();
         public UserOrderDetailPopup(int id, long? opdbillcode)
         {
             InitializeComponent();
-            idd = id;
+            orderId = id;
             if (opdbillcode != null)
             {
                 _opdbillcode = opdbillcode;
@@ -34,10 +34,10 @@ namespace AlteTix.Views
                 {
                     HttpClient client1 = new HttpClient();
                     string content = await client1.GetStringAsync(string.Format(Helpers.Setings.ApiUrl + "/api/GetOrderDetail/" + id));
-                    consultantSlots = Newtonsoft.Json.JsonConvert.DeserializeObject<List<tblOrderDetail>>(content);
-                    ObservableCollection<tblOrderDetail> items = new ObservableCollection<tblOrderDetail>(consultantSlots);
+                    orderDetails = Newtonsoft.Json.JsonConvert.DeserializeObject<List<tblOrderDetail>>(content);
+                    ObservableCollection<tblOrderDetail> items = new ObservableCollection<tblOrderDetail>(orderDetails);
                     mylistview.ItemsSource = items;
-                    consultantSlots.Clear();
+                    orderDetails.Clear();
                     foreach (var listitem in items)
                     {
                         tblOrderDetail obj = new tblOrderDetail();
@@ -53,9 +53,9 @@ namespace AlteTix.Views
                         {
                             obj.deletevisible = "false";
                         }
-                        consultantSlots.Add(obj);
+                        orderDetails.Add(obj);
                     }
-                    mylistview.ItemsSource = consultantSlots;
+                    mylistview.ItemsSource = orderDetails;
                 }
                 catch (Exception ex)
                 {
@@ -82,7 +82,7 @@ namespace AlteTix.Views
                 {
                     HttpClient client1 = new HttpClient();
                     HttpResponseMessage response1 = await client1.DeleteAsync(string.Format(Helpers.Setings.ApiUrl + "/api/DeleteOrderDetail/" + value.intOrderDetailId));
-                    OnGetList(idd);
+                    OnGetList(orderId);
                 }
                 catch (Exception ex)
                 {

@@ -23,7 +23,7 @@ namespace AlteTix.Views
 
 
 
-        List<tblOrder> consultantSlots = new List<tblOrder>();
+        List<tblOrder> orders = new List<tblOrder>();
 
         tblOrder orderstatus = new tblOrder();
         DateTime dateselect;
@@ -84,14 +84,14 @@ namespace AlteTix.Views
         }
 
 
-        public UserOrders(string mrno)
+        public UserOrders(string orderCode)
         {
 
             InitializeComponent();
-            OnGetListNotification(mrno);
+            OnGetListNotification(orderCode);
         }
 
-        protected async void OnGetListNotification(string mr_no)
+        protected async void OnGetListNotification(string orderCode)
         {
             if (CrossConnectivity.Current.IsConnected)
             {
@@ -99,16 +99,16 @@ namespace AlteTix.Views
                 {
                     activity.IsRunning = true;
                     activity.IsVisible = true;
-                    HttpClient httpPrvs2 = new HttpClient();
+                    HttpClient httpClient = new HttpClient();
 
-                    string restUrldoctor = Setings.ApiUrl + "/api/GetOrders/" + Setings.userid + "/0";
-                    var uridoctor = new Uri(string.Format(restUrldoctor, string.Empty));
-                    var responsedoctor = await httpPrvs2.GetStringAsync(uridoctor);
-                    consultantSlots = JsonConvert.DeserializeObject<List<tblOrder>>(responsedoctor);
+                    string restUrlOrders = Setings.ApiUrl + "/api/GetOrders/" + Setings.userid + "/0";
+                    var uriOrders = new Uri(string.Format(restUrlOrders, string.Empty));
+                    var responseOrders = await httpClient.GetStringAsync(uriOrders);
+                    orders = JsonConvert.DeserializeObject<List<tblOrder>>(responseOrders);
 
 
-                    var observableCollection = new System.Collections.ObjectModel.ObservableCollection<tblOrder>(consultantSlots);
-                    consultantSlots.Clear();
+                    var observableCollection = new System.Collections.ObjectModel.ObservableCollection<tblOrder>(orders);
+                    orders.Clear();
                     foreach (tblOrder item in observableCollection)
                     {
                         tblOrder x = new tblOrder();
@@ -171,14 +171,14 @@ namespace AlteTix.Views
                             x.isVisibleAccepted = "true";
                             x.txt = "View Bill";
                         }
-                        consultantSlots.Add(x);
+                        orders.Add(x);
                     }
-                    MyListView.ItemsSource = consultantSlots;
+                    MyListView.ItemsSource = orders;
 
-                    var secondItem = consultantSlots.Where(X => X.strOrderCode == mr_no).First();
+                    var notifiedOrder = orders.Where(X => X.strOrderCode == orderCode).First();
 
-                    MyListView.SelectedItem = secondItem;
-                    MyListView.ScrollTo(secondItem, ScrollToPosition.MakeVisible, false);
+                    MyListView.SelectedItem = notifiedOrder;
+                    MyListView.ScrollTo(notifiedOrder, ScrollToPosition.MakeVisible, false);
                 }
 
                 catch (Exception ex)
@@ -210,16 +210,16 @@ namespace AlteTix.Views
                 {
                     activity.IsRunning = true;
                     activity.IsVisible = true;
-                    HttpClient httpPrvs2 = new HttpClient();
+                    HttpClient httpClient = new HttpClient();
 
-                    string restUrldoctor = Setings.ApiUrl + "/api/GetOrders/" + Setings.userid + "/0";
-                    var uridoctor = new Uri(string.Format(restUrldoctor, string.Empty));
-                    var responsedoctor = await httpPrvs2.GetStringAsync(uridoctor);
-                    consultantSlots = JsonConvert.DeserializeObject<List<tblOrder>>(responsedoctor);
+                    string restUrlOrders = Setings.ApiUrl + "/api/GetOrders/" + Setings.userid + "/0";
+                    var uriOrders = new Uri(string.Format(restUrlOrders, string.Empty));
+                    var responseOrders = await httpClient.GetStringAsync(uriOrders);
+                    orders = JsonConvert.DeserializeObject<List<tblOrder>>(responseOrders);
 
 
-                    var observableCollection = new System.Collections.ObjectModel.ObservableCollection<tblOrder>(consultantSlots);
-                    consultantSlots.Clear();
+                    var observableCollection = new System.Collections.ObjectModel.ObservableCollection<tblOrder>(orders);
+                    orders.Clear();
                     foreach (tblOrder item in observableCollection)
                     {
                         tblOrder x = new tblOrder();
@@ -282,10 +282,10 @@ namespace AlteTix.Views
                             x.isVisibleAccepted = "true";
                             x.txt = "View Bill";
                         }
-                        consultantSlots.Add(x);
+                        orders.Add(x);
 
                     }
-                    MyListView.ItemsSource = consultantSlots;
+                    MyListView.ItemsSource = orders;
 
                 }
                 catch (Exception ex)
@@ -310,9 +310,9 @@ namespace AlteTix.Views
 
         void Handle_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            var viewCell = (tblOrder)e.Item;
+            var order = (tblOrder)e.Item;
 
-            Navigation.PushPopupAsync(new UserOrderDetailPopup(viewCell.intOrderId, viewCell.intOPDBillCode));
+            Navigation.PushPopupAsync(new UserOrderDetailPopup(order.intOrderId, order.intOPDBillCode));
         }
         async void Handle_Clicked(object sender, EventArgs e)
         {
