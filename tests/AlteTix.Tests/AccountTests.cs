@@ -7,7 +7,7 @@ using Xamarin.Forms;
 
 namespace AlteTix.Tests
 {
-    // Jobs 2 to 5: login, forgot password, register, logout, change password, profile.
+    // Login, forgot password, register, logout, change password, profile.
     public class AccountTests : AppTest
     {
         void Strip(string name)

@@ -5,7 +5,7 @@ using Xamarin.Forms;
 
 namespace AlteTix.Tests
 {
-    // Job 11: contact us.
+    // Contact us.
     public class ContactUsTests : AppTest
     {
         string Text(string name) => Named<InputView>(name).Text;

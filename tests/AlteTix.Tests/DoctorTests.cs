@@ -6,7 +6,7 @@ using Xamarin.Forms;
 
 namespace AlteTix.Tests
 {
-    // Issue 7: doctors, timetable, booking and cancelling appointments, my appointments.
+    // Doctors, timetable, booking and cancelling appointments, my appointments.
     public class DoctorTests : AppTest
     {
         ListView List => Named<ListView>("MyListView");

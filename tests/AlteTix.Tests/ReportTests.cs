@@ -10,7 +10,7 @@ using Xamarin.Forms;
 
 namespace AlteTix.Tests
 {
-    // Issue 8: lab reports, viewing and sharing the PDF.
+    // Lab reports, viewing and sharing the PDF.
     public class ReportTests : AppTest
     {
         ListView List => Named<ListView>("MyListView");
