@@ -26,6 +26,7 @@ namespace AlteTix
                 }
                 catch (Exception)
                 {
+                    await DisplayAlert("Message", "Something went wrong. Please try later", "Ok");
                 }
                 finally
                 {
@@ -100,6 +101,7 @@ namespace AlteTix
             catch (Exception mm)
             {
                 var bnb = mm.Message;
+                DisplayAlert("Error loading PDF", "Computer says no", "Ok");
             }
         }
     }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using AlteTix.Views;
 using Plugin.Geolocator;
 using Plugin.Media;
@@ -152,6 +153,22 @@ namespace AlteTix.Tests
         }
 
         [Fact]
+        public void With_a_comma_decimal_locale_the_current_and_the_moved_to_places_are_still_found()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                OpenRequestSample();
+                Assert.Equal(F7, Named<Editor>("Addresstext").Text);
+                Forms.Gesture(() => Named<Map>("map").MoveToRegion(MapSpan.FromCenterAndRadius(new Position(33.6940, 73.0290), Distance.FromMeters(50))));
+                Forms.RunUntilIdle();
+                Assert.Equal("Karachi Company, G-9 Markaz, Islamabad, Pakistan", Named<Editor>("Addresstext").Text);
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
+        }
+
+        [Fact]
         public void Without_a_GPS_fix_and_with_an_unreadable_gallery_file_the_page_stays_without_position_or_photo()
         {
             LogIn();
@@ -163,8 +180,16 @@ namespace AlteTix.Tests
             File.WriteAllText(CrossMedia.Current.GalleryPhoto, "not an image");
             Forms.AnswerActionSheet = a => "Pick From Gallery";
             Tap("Upload Prescription");
+            Assert.Equal("Something went wrong. Please try later", LastAlert.Message);
             Assert.False(Named<Image>("prescImage").IsVisible);
             Assert.IsType<RequestSample>(Nav.CurrentPage);
+
+            CrossMedia.Current.CameraPhoto = CrossMedia.Current.GalleryPhoto;
+            Forms.AnswerActionSheet = a => "Take from camera";
+            Forms.Alerts.Clear();
+            Tap("Upload Prescription");
+            Assert.Equal("Something went wrong. Please try later", LastAlert.Message);
+            Assert.False(Named<Image>("prescImage").IsVisible);
         }
 
         [Fact]

@@ -47,6 +47,10 @@ namespace AlteTix.Tests
         public void Order_detail_popup_lists_items_and_X_deletes_one_then_closing_reloads_the_orders()
         {
             OpenMyOrders();
+            var leftPage = Screen; // a My Orders page the user has left reloads nothing afterwards
+            var leftList = Orders.ItemsSource;
+            Forms.PressBack();
+            Tap("My Orders");
             Assert.True(Orders.Tap(Row("ORD-00005")));
             Forms.RunUntilIdle();
             var popup = Assert.IsType<UserOrderDetailPopup>(Screen);
@@ -65,6 +69,14 @@ namespace AlteTix.Tests
 
             Assert.IsType<UserOrders>(Screen);
             Assert.NotNull(CellOf("ORD-00005").FindByText<Label>("Total - Rs. 2,750.00"));
+            Assert.Same(leftList, leftPage.FindByName<ListView>("MyListView").ItemsSource);
+
+            // An item the server no longer holds: the delete is refused and the popup says so.
+            Assert.True(Orders.Tap(Row("ORD-00005")));
+            Forms.RunUntilIdle();
+            Stored("ORD-00005").tblOrderDetails.RemoveAt(0);
+            Click(Named<ListView>("mylistview").CellOf(Named<ListView>("mylistview").Items[0]).FindByText<Button>("X"));
+            Assert.Equal("Something went wrong. Please try later", LastAlert.Message);
         }
 
         [Fact]
@@ -89,10 +101,14 @@ namespace AlteTix.Tests
             Assert.Equal(1, Stored("ORD-00006").intStatus);
 
             Answer(true);
+            Click(CellOf("ORD-00004").FindByText<Button>("Accept")); // another order's pickup and payment stay its own
+            Assert.True(Named<Picker>("paymentmethod").Choose("Cash On Delivery"));
+            Tap("Update");
             Click(CellOf("ORD-00006").FindByText<Button>("Reject"));
 
             Assert.Equal("Order has been rejected Successfully", LastAlert.Message);
             Assert.Equal(3, Stored("ORD-00006").intStatus);
+            Assert.Equal((DateTime.MinValue, 0), (Stored("ORD-00006").dtPickup, Stored("ORD-00006").intPaymentMethod));
             Assert.NotNull(CellOf("ORD-00006").FindByText<Label>("Rejected"));
             Assert.Equal(new[] { "Accept" }, ButtonsOf("ORD-00006"));
         }
@@ -145,6 +161,11 @@ namespace AlteTix.Tests
             var pdf = Encoding.Latin1.GetString(Named<SfPdfViewer>("web").DocumentBytes);
             Assert.StartsWith("%PDF", pdf);
             Assert.Contains("Bill No: 45001", pdf);
+
+            ServerFails(true);
+            Forms.Alerts.Clear();
+            Tap("Share");
+            Assert.Equal("Something went wrong. Please try later", LastAlert.Message);
         }
 
         [Fact]
@@ -158,6 +179,11 @@ namespace AlteTix.Tests
             Assert.Equal("ORD-00002", ((tblOrder)Orders.SelectedItem).strOrderCode);
             Assert.Equal(6, Orders.Items.Count);
             Assert.Empty(ButtonsOf("ORD-00002"));
+
+            var alerts = Forms.Alerts.Count; // an order code that is not in the list: the list shows, nothing selected
+            CrossFirebasePushNotification.Current.OpenNotification(new Dictionary<string, object> { ["orderCode"] = "ORD-09999" });
+            Forms.RunUntilIdle();
+            Assert.Equal((6, null, alerts), (Orders.Items.Count, Orders.SelectedItem, Forms.Alerts.Count));
         }
     }
 }

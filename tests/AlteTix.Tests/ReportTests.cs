@@ -104,6 +104,9 @@ namespace AlteTix.Tests
                 Assert.Empty(Forms.Alerts);
                 Assert.Equal(shared, CrossShareFile.Current.LastSharedPath);
                 Assert.Equal(ServerPdf(row), File.ReadAllBytes(shared));
+                ServerFails(true);
+                Tap("Share");
+                Assert.Equal("Something went wrong. Please try later", LastAlert.Message);
             }
             else
             {

@@ -129,7 +129,7 @@ namespace AlteTix.Views
                     adress.strEmail = emailshipping.Text;
                     adress.strMobileNo = contactshipping.Text;
                     adress.intId = Setings.addressId;
-                    var httpClient = new HttpClient();
+                    using var httpClient = new HttpClient();
 
                     var _obj = Newtonsoft.Json.JsonConvert.SerializeObject(adress);
 

@@ -64,7 +64,7 @@ namespace AlteTix.Views
                     {
                         activity.IsRunning = true;
                         activity.IsVisible = true;
-                        var httpClient = new HttpClient();
+                        using var httpClient = new HttpClient();
                         var json = await httpClient.GetStringAsync(Setings.ApiUrl + "/api/GetReports/" + Setings.userid);
                         reports = JsonConvert.DeserializeObject<List<procPatientOrderForMobileAPI_Result>>(json);
                         ObservableCollection<procPatientOrderForMobileAPI_Result> reports1 = new ObservableCollection<procPatientOrderForMobileAPI_Result>(reports);

@@ -40,6 +40,7 @@ namespace AlteTix.Views
 
                 activity.IsRunning = true;
                 activity.IsVisible = true;
+                documenStream?.Dispose();
                 documenStream = DependencyService.Get<IDownloader>().DownloadPdfStream(Helpers.Setings.ApiUrl + "/api/Report/" + Helpers.Setings.intPatientOrderDetailCode + "/" + Helpers.Setings.intReportTypeCode, "Report");
                 web.Toolbar.Enabled = true;
                 web.LoadDocument(documenStream);
@@ -81,6 +82,7 @@ namespace AlteTix.Views
             catch (Exception ex)
             {
                 string Message = ex.Message;
+                await DisplayAlert("Message", "Something went wrong. Please try later", "Ok");
             }
             finally
             {

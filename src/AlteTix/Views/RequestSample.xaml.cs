@@ -4,6 +4,7 @@ using AlteTix.Services;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -117,20 +118,20 @@ namespace AlteTix.Views
 
         public async Task<GeocodingResponse> GeocodeAddress(String latlng)// getting the address of he specific lat and lon in google map
         {
-            var httpClient = new HttpClient();
+            using var httpClient = new HttpClient();
             var url = string.Format(
                  Setings.MapsUrl + "/maps/api/geocode/json?latlng={0}&key=YOUR_GOOGLE_MAPS_API_KEY", latlng);
 
             var jsonResult = await httpClient.GetStringAsync(url);
 
             var jsonResponse = JsonConvert.DeserializeObject<GeocodingResponse>(jsonResult);
-            Addresstext.Text = jsonResponse.results[0].formatted_address;
             var status = jsonResponse.status;
             if (status != "OK")
             {
                 throw new ApplicationException(
                     "An error occurred with Google's Geocoding Service: " + status);
             }
+            Addresstext.Text = jsonResponse.results[0].formatted_address;
 
             return jsonResponse;
         }
@@ -185,7 +186,7 @@ namespace AlteTix.Views
                 Setings.Longitude = position.Longitude.ToString();
                 Setings.Latitude = position.Latitude.ToString();
 
-                await GeocodeAddress(position.Latitude.ToString() + "," + position.Longitude.ToString());
+                await GeocodeAddress(position.Latitude.ToString(CultureInfo.InvariantCulture) + "," + position.Longitude.ToString(CultureInfo.InvariantCulture));
                 map.Pins.Add(_pinT);
             }
             catch (Exception)
@@ -222,7 +223,7 @@ namespace AlteTix.Views
                         $"Thoroughfare:    {placemark.Thoroughfare}\n";
                     Console.WriteLine(geocodeAddress);
                 }
-                await GeocodeAddress(lat + "," + lon);
+                await GeocodeAddress(Convert.ToDouble(lat).ToString(CultureInfo.InvariantCulture) + "," + Convert.ToDouble(lon).ToString(CultureInfo.InvariantCulture));
 
 
             }
@@ -376,6 +377,7 @@ namespace AlteTix.Views
                         catch (Exception ex)
                         {
                             var error = ex.Message;
+                            await DisplayAlert("Message", "Something went wrong. Please try later", "Ok");
                             activity.IsRunning = false;
                             activity.IsVisible = false;
                         }
@@ -432,6 +434,7 @@ namespace AlteTix.Views
                     catch (Exception ex)
                     {
                         var error = ex.Message;
+                        await DisplayAlert("Message", "Something went wrong. Please try later", "Ok");
                     }
 
 

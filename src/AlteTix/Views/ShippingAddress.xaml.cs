@@ -74,7 +74,7 @@ namespace AlteTix.Views
                 {
                     activity.IsRunning = true;
                     activity.IsVisible = true;
-                    var httpClient = new HttpClient();
+                    using var httpClient = new HttpClient();
                     var Content = await httpClient.GetStringAsync(Setings.ApiUrl + "/api/tblShippingAddresses/" + Setings.userid);
                     var post = new ObservableCollection<tblShippingAddress>(JsonConvert.DeserializeObject<List<tblShippingAddress>>(Content));
                     lst.ItemsSource = post;
@@ -248,10 +248,10 @@ namespace AlteTix.Views
                     adress.strEmail = emailshipping.Text;
                     adress.strMobileNo = contactshipping.Text;
 
-                    var httpClient = new HttpClient();
+                    using var httpClient = new HttpClient();
                     HttpContent data = new StringContent(JsonConvert.SerializeObject(adress));
                     data.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-                    var response1 = await httpClient.PostAsync(Setings.ApiUrl + "/api/tblShippingAddresses", data);
+                    using var response1 = await httpClient.PostAsync(Setings.ApiUrl + "/api/tblShippingAddresses", data);
                     Console.WriteLine(response1.IsSuccessStatusCode);
                     if (response1.IsSuccessStatusCode)
                     {

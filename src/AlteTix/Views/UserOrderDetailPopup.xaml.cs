@@ -82,6 +82,7 @@ namespace AlteTix.Views
                 {
                     HttpClient client1 = new HttpClient();
                     HttpResponseMessage response1 = await client1.DeleteAsync(string.Format(Helpers.Setings.ApiUrl + "/api/DeleteOrderDetail/" + value.intOrderDetailId));
+                    response1.EnsureSuccessStatusCode();
                     OnGetList(orderId);
                 }
                 catch (Exception ex)

@@ -43,6 +43,7 @@ namespace AlteTix.Views
 
             (Application.Current.MainPage as NavigationPage).BarBackgroundColor = Color.FromHex("#01afe1");
             (Application.Current.MainPage as NavigationPage).BarTextColor = Color.White;
+            MessagingCenter.Unsubscribe<App>((App)Application.Current, "OnCategoryCreated");
             MessagingCenter.Subscribe<App>((App)Application.Current, "OnCategoryCreated", (sender) => {
                 OnGetList();
             });
@@ -99,7 +100,7 @@ namespace AlteTix.Views
                 {
                     activity.IsRunning = true;
                     activity.IsVisible = true;
-                    HttpClient httpClient = new HttpClient();
+                    using HttpClient httpClient = new HttpClient();
 
                     string restUrlOrders = Setings.ApiUrl + "/api/GetOrders/" + Setings.userid + "/0";
                     var uriOrders = new Uri(string.Format(restUrlOrders, string.Empty));
@@ -175,7 +176,7 @@ namespace AlteTix.Views
                     }
                     MyListView.ItemsSource = orders;
 
-                    var notifiedOrder = orders.Where(X => X.strOrderCode == orderCode).First();
+                    var notifiedOrder = orders.Where(X => X.strOrderCode == orderCode).FirstOrDefault();
 
                     MyListView.SelectedItem = notifiedOrder;
                     MyListView.ScrollTo(notifiedOrder, ScrollToPosition.MakeVisible, false);
@@ -210,7 +211,7 @@ namespace AlteTix.Views
                 {
                     activity.IsRunning = true;
                     activity.IsVisible = true;
-                    HttpClient httpClient = new HttpClient();
+                    using HttpClient httpClient = new HttpClient();
 
                     string restUrlOrders = Setings.ApiUrl + "/api/GetOrders/" + Setings.userid + "/0";
                     var uriOrders = new Uri(string.Format(restUrlOrders, string.Empty));
@@ -328,9 +329,9 @@ namespace AlteTix.Views
                     {
                         activity.IsRunning = true;
                         activity.IsVisible = true;
-                        orderstatus.intStatus = 3;
+                        orderstatus = new tblOrder { intStatus = 3 };
 
-                        HttpClient client = new HttpClient();
+                        using HttpClient client = new HttpClient();
 
 
                         HttpContent contentpost = new StringContent(JsonConvert.SerializeObject(orderstatus));
@@ -431,7 +432,7 @@ namespace AlteTix.Views
                                 orderstatus.intPaymentMethod = 3;
                             }
 
-                            HttpClient client = new HttpClient();
+                            using HttpClient client = new HttpClient();
 
 
                             HttpContent contentpost = new StringContent(JsonConvert.SerializeObject(orderstatus));
