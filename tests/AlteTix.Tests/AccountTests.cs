@@ -59,6 +59,10 @@ namespace AlteTix.Tests
             Forms.PressBack();
             Tap("Forgot Password?");
             Type("Mrno", "200101");
+            ServerFails(true);
+            Tap("Submit");
+            Assert.Equal("Something went wrong. Please try again", LastAlert.Message);
+            ServerFails(false);
             Tap("Submit");
 
             Assert.Equal("Password Recovered", LastAlert.Title);
@@ -266,7 +270,10 @@ namespace AlteTix.Tests
             Assert.Equal("35202-1234567-1", Named<Entry>("cnic").Text);
             Tap("Get Code");
             Assert.Equal("Email", LastAlert.Title);
-            Type("email", "a@b.pk");
+            Type("email", "to a@b.pk");
+            Tap("Get Code");
+            Assert.Equal("Email", LastAlert.Title);
+            Forms.Gesture(() => Named<Entry>("email").Text = "a@b.pk");
             Tap("Get Code");
 
             Assert.Equal("Are you sure to get verification code on this 300-1234567", LastAlert.Message);
@@ -279,6 +286,12 @@ namespace AlteTix.Tests
             Tap("Get Code");
             Assert.Equal("A verification code has been sent on your Email and Mobile No", LastAlert.Message);
             Assert.Equal(new[] { "sms", "email" }, Server.Store.Outbox.Select(m => m.Kind));
+
+            Forms.Gesture(() => Named<Entry>("contact").Text = ""); // a stray dot leaves nine digits: no success is claimed
+            Type("contact", "300123456.");
+            Forms.Alerts.Clear();
+            Tap("Get Code");
+            Assert.Equal(("Not Found", 2), (LastAlert.Title, Forms.Alerts.Count));
         }
     }
 }

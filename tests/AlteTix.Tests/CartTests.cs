@@ -154,7 +154,9 @@ namespace AlteTix.Tests
             Forms.RunUntilIdle();
             Type("emailshipping", "sana.example.pk");
             Save("Please write proper email");
-            Type("emailshipping", "@mail.pk");
+            Type("emailshipping", "@mail.pk ok");
+            Save("Please write proper email");
+            Forms.Gesture(() => Named<Entry>("emailshipping").Text = "sana.example.pk@mail.pk");
             Type("contactshipping", "333123");
             Save("Please write phone no in correct format like this - 311-1234567");
             Type("contactshipping", "45678");
@@ -191,6 +193,11 @@ namespace AlteTix.Tests
             Forms.RunUntilIdle();
             Assert.True(Named<Picker>("cityshipping").Choose("Rawalpindi"));
             Forms.RunUntilIdle();
+            var email = Named<Entry>("emailshipping").Text;
+            Type("emailshipping", " (home)");
+            Tap("UPDATE");
+            Assert.Equal("Please write proper email", LastAlert.Message);
+            Forms.Gesture(() => Named<Entry>("emailshipping").Text = email);
             Tap("UPDATE");
 
             Assert.Equal("Update successfully", LastAlert.Message);

@@ -24,6 +24,7 @@ namespace AlteTix.Tests
             ServerFails(true);
             Tap("Submit");
             Assert.Equal(("Something went wrong. Please try again", "Send message failed"), (LastAlert.Message, Named<Label>("message").Text));
+            Assert.False(Named<ActivityIndicator>("activity").IsVisible);
             Assert.IsType<ContactUs>(Nav.CurrentPage);
             ServerFails(false);
             Tap("Submit");
@@ -79,6 +80,9 @@ namespace AlteTix.Tests
             };
             Assert.Equal(steps.Select(s => s.title), steps.Select(s => { Type(s.field, s.text); Tap("Submit"); return LastAlert.Title; }));
             Assert.Equal("300-1234567", Text("contact"));
+            Forms.Gesture(() => Named<Entry>("email").Text = "Mail: ali@x.pk"); // an address with words around it
+            Tap("Submit");
+            Assert.Equal("Email", LastAlert.Title);
             Assert.Empty(Server.Store.Outbox);
         }
     }

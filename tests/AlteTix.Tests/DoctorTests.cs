@@ -30,6 +30,7 @@ namespace AlteTix.Tests
             Assert.False(Named<View>("stckvisible").IsVisible);
             Type("medicine", "cARDIO");
             Assert.Equal(new[] { "Dr. Farhan Malik" }, Names);
+            Assert.Equal(100, List.HeightRequest);
             Tap("Call");
             Assert.Equal(new[] { "(000)5550100" }, CrossMessaging.Current.PhoneDialer.Dialled);
             TapRow(Doctor(103));

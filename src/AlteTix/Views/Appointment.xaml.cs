@@ -65,12 +65,12 @@ namespace AlteTix.Views
                     {
                         activity.IsRunning = true;
                         activity.IsVisible = true;
-                        HttpClient client = new HttpClient();
+                        using HttpClient client = new HttpClient();
                          consultantSlots = JsonConvert.DeserializeObject<List<procPatientAppointmentAPI_Result>>(await client.GetStringAsync(string.Concat(Setings.ApiUrl + "/api/GetAppointmentSlots/", datetime, "/", consultantcode, "/", userid)));
                         ObservableCollection<procPatientAppointmentAPI_Result> slots = new ObservableCollection<procPatientAppointmentAPI_Result>(consultantSlots);
                         if (slots.Count == 0)
                         {
-                            await DisplayAlert("No Slots", "There is no slot available on " + DateTime.Today.ToString("dd-MM-yyyy"), "Ok");
+                            await DisplayAlert("No Slots", "There is no slot available on " + Convert.ToDateTime(datetime).ToString("dd-MM-yyyy"), "Ok");
                             consultantSlots.Clear();
                             foreach (var slot in slots)
                             {
@@ -223,10 +223,10 @@ namespace AlteTix.Views
                                     intAppointedByCode = null,
                                     intPatientAppointmentCode = itemm.intPatientAppointmentCode,
                                 };
-                                HttpClient client = new HttpClient();
+                                using HttpClient client = new HttpClient();
                                 var content = new StringContent(JsonConvert.SerializeObject(cancelledAppointment));
                                 content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-                                var response = await client.PutAsync(Setings.ApiUrl + "/api/UpdatePatientAppointment", content);
+                                using var response = await client.PutAsync(Setings.ApiUrl + "/api/UpdatePatientAppointment", content);
                                 if (response.IsSuccessStatusCode == true)
                                 {
                                     await DisplayAlert("Cancelled", "Your appointment has been cancelled", "Ok");
@@ -313,7 +313,7 @@ namespace AlteTix.Views
                         MyListView.ItemsSource = ticketsPrices;
                         activity.IsRunning = true;
                         activity.IsVisible = true;
-                        HttpClient client = new HttpClient();
+                        using HttpClient client = new HttpClient();
                         var stringTask = await client.GetStringAsync(string.Concat(Setings.ApiUrl + "/api/GetAppointmentSlots/", appointmentDate.SelectedDate.ToString("yyyy-MM-dd"),"/", Setings.consultantcode, "/", Setings.userid));
                         consultantSlots = JsonConvert.DeserializeObject<List<procPatientAppointmentAPI_Result>>(stringTask);
                         ObservableCollection<procPatientAppointmentAPI_Result> slots = new ObservableCollection<procPatientAppointmentAPI_Result>(consultantSlots);
@@ -513,10 +513,10 @@ namespace AlteTix.Views
                                     intAppointedByCode = null,
                                     intPatientAppointmentCode = itemm.intPatientAppointmentCode,
                                 };
-                                HttpClient client = new HttpClient();
+                                using HttpClient client = new HttpClient();
                                 var content = new StringContent(JsonConvert.SerializeObject(cancelledAppointment));
                                 content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-                                var response = await client.PutAsync(Setings.ApiUrl + "/api/UpdatePatientAppointment", content);
+                                using var response = await client.PutAsync(Setings.ApiUrl + "/api/UpdatePatientAppointment", content);
                                 if (response.IsSuccessStatusCode == true)
                                 {
                                     await DisplayAlert("Cancelled", "Your appointment has been cancelled", "Ok");

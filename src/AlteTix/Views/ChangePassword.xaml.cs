@@ -113,7 +113,7 @@ namespace AlteTix.Views
                         var message = webex.Message;
                         await DisplayAlert("Message","Password not updated","Ok");
                     }
-                    catch (HttpRequestException)
+                    catch (Exception ex) when (ex is HttpRequestException || ex is System.Threading.Tasks.TaskCanceledException)
                     {
                         await DisplayAlert("Message","Password not updated","Ok");
                     }

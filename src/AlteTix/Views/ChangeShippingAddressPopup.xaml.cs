@@ -19,7 +19,7 @@ namespace AlteTix.Views
     {
         tblShippingAddress adress = new tblShippingAddress();
         Regex r = new Regex("^[a-zA-Z ]*$");
-        string EmailPattern = @"\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*";
+        string EmailPattern = @"^\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*$";
 
         public ChangeShippingAddressPopup(int addressid, string FirstName, string LastName, int CityCode, string Email, string Mobileno, string Address)
         {

@@ -43,7 +43,7 @@ namespace AlteTix.Views
                     try
                     {
 
-                        var httpClient = new HttpClient();
+                        using var httpClient = new HttpClient();
                         var content = await httpClient.GetStringAsync(Helpers.Setings.ApiUrl + "/api/GetConsultantTimeTable/" + consultantid);
                         consultantTimeTable = JsonConvert.DeserializeObject<List<procGetConsultantTimetableAPI_Result>>(content);
 

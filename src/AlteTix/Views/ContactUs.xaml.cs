@@ -42,7 +42,7 @@ namespace AlteTix.Views
             }
         }
 
-        private string EmailPattern = @"\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*";
+        private string EmailPattern = @"^\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*$";
 
         private Regex r = new Regex("^[a-zA-Z ]*$");
 
@@ -86,12 +86,13 @@ namespace AlteTix.Views
                 if (mediaFile != null)
                 {
                     imageByteArray = System.IO.File.ReadAllBytes(mediaFile.Path);
+                    path.Text = "File Selected";
+                    path.IsVisible = true;
                 }
-                path.Text = "File Selected";
-                path.IsVisible = true;
             }
             catch (Exception)
             {
+                await DisplayAlert("Message", "Something went wrong. Please try later", "Ok");
                 await Navigation.PushAsync(new ContactUs());
             }
         }
@@ -162,6 +163,8 @@ namespace AlteTix.Views
                 finally
                 {
                     submit.IsEnabled = true;
+                    activity.IsVisible = false;
+                    activity.IsRunning = false;
                 }
                 return;
             }

@@ -155,7 +155,7 @@ namespace AlteTix.Views
                 || x.strSpecialityName.ToLowerInvariant().Contains(e.NewTextValue.ToLowerInvariant())
                 || x.strSpecialityName.ToUpperInvariant().Contains(e.NewTextValue.ToUpperInvariant())
                                );
-                MyListView.HeightRequest = consultantList.Count * 100 / 1;
+                MyListView.HeightRequest = MyListView.ItemsSource.Cast<object>().Count() * 100 / 1;
             }
         }
     }

@@ -28,6 +28,7 @@ namespace AlteTix.Views
                 var client = new HttpClient();
 
                 var postdata = await client.SendAsync(request);
+                postdata.EnsureSuccessStatusCode();
 
                 var replyString = await postdata.Content.ReadAsStringAsync();
 

@@ -45,7 +45,7 @@ namespace AlteTix.Views
                     tblPatientDetail.strAndroidToken = Setings.AndroidToken;
 
                     tblPatientDetail.intPatientCode = Convert.ToInt32(Setings.userid);
-                    HttpClient hcUpdate = new HttpClient();
+                    using HttpClient hcUpdate = new HttpClient();
 
                     HttpContent contentUpdate = new StringContent(JsonConvert.SerializeObject(tblPatientDetail));
 
@@ -69,7 +69,7 @@ namespace AlteTix.Views
                     tblPatientDetail.strIOSToken = Setings.IOSToken;
 
                     tblPatientDetail.intPatientCode = Convert.ToInt32(Setings.userid);
-                    HttpClient hcUpdate = new HttpClient();
+                    using HttpClient hcUpdate = new HttpClient();
 
                     HttpContent contentUpdate = new StringContent(JsonConvert.SerializeObject(tblPatientDetail));
 

@@ -18,7 +18,7 @@ namespace AlteTix.Views
     {
         public tblPatient users = new tblPatient();
         List<tblCity> cities = new List<tblCity>();
-        string EmailPattern = @"\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*";
+        string EmailPattern = @"^\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*$";
         Regex r = new Regex("^[a-zA-Z ]*$");
         EmailModel emailModel = new EmailModel();
 
@@ -476,12 +476,13 @@ namespace AlteTix.Views
                     var response = await client1.PostAsync(Setings.ApiUrl + "/api/SendVerificationCode", httpContent);
                     httpResponse.EnsureSuccessStatusCode();
                     response.EnsureSuccessStatusCode();
-                    await DisplayAlert("Verification Code", "A verification code has been sent on your Email and Mobile No", "Ok");
 
                     if (respStr == "{\"Message\":\"unsuccessful\",\"username\":null,\"password\":null}")
                     {
                         await DisplayAlert("Not Found", "Please provide full phone number", "Ok");
                     }
+                    else
+                        await DisplayAlert("Verification Code", "A verification code has been sent on your Email and Mobile No", "Ok");
                 }
                 catch (Exception ex)
                 {
@@ -545,7 +546,7 @@ namespace AlteTix.Views
                 JObject jResponse = Newtonsoft.Json.JsonConvert.DeserializeObject<dynamic>(respStr);
                 Setings.AccessToken = jResponse.Value<string>("access_token");
             }
-            catch (WebException e)
+            catch (HttpRequestException e)
             {
                 string temp = e.Message;
                 await DisplayAlert("Message", "Something went wrong. Please try later", "Ok");

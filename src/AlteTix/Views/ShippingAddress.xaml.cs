@@ -25,7 +25,7 @@ namespace AlteTix.Views
 		tblShippingAddress adress = new Model.tblShippingAddress();
 
         Regex r = new Regex("^[a-zA-Z ]*$");
-        string EmailPattern = @"\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*";
+        string EmailPattern = @"^\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*$";
         public ShippingAddress ()
 		{
 			InitializeComponent ();

@@ -95,7 +95,7 @@ namespace AlteTix.Views
                     {
                         activity.IsVisible = true;
                         activity.IsRunning = true;
-                        HttpClient client = new HttpClient();
+                        using HttpClient client = new HttpClient();
 
                         var uri = new Uri(Setings.ApiUrl + "/api/GetAppointments/" + userid);
 
